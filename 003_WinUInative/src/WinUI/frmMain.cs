@@ -111,8 +111,8 @@ namespace WinUI
 
         string _SoftwareUpdateServer = "https://updates.example/wp-content/uploads/Software/TorsaNexinal/SoftwareUpdate/";
 
-        SerialCommunication.BaudRates _DownloadBaudRate = SerialCommunication.BaudRates.BAUD_115200;
-        SerialCommunication.BaudRates _UploadBaudRate = SerialCommunication.BaudRates.BAUD_38400;
+        SerialCommunication.BaudRates _DownloadBaudRate = SerialCommunication.BaudRates.n115200;
+        SerialCommunication.BaudRates _UploadBaudRate = SerialCommunication.BaudRates.n038400;
 
         #endregion
 
@@ -344,7 +344,7 @@ namespace WinUI
 
             if (_Serial == null)
             {
-                _Serial = new SerialCommunication("COM1", SerialCommunication.BaudRates.BAUD_9600, Parity.None, SerialCommunication.DataBits.DATA_8_BITS, StopBits.One, 2000, "\r");
+                _Serial = new SerialCommunication("COM1", SerialCommunication.BaudRates.n009600, Parity.None, SerialCommunication.DataBits.n8, StopBits.One, 2000, "\r");
 
 
                 _Serial.iEncoding = Encoding.GetEncoding(1250);
@@ -540,7 +540,7 @@ namespace WinUI
                 string _IndexFile = null;
 
                 ControlHelper.Platform _Plat = ControlHelper.GetPlatform();
-                string _OS = _Plat == ControlHelper.Platform.Mono_Mac ? "_MAC" : _Plat == ControlHelper.Platform.Mono_Lin ? "_LINUX" : string.Empty;
+                string _OS = _Plat == ControlHelper.Platform.Mac ? "_MAC" : _Plat == ControlHelper.Platform.Linux ? "_LINUX" : string.Empty;
 
                 WebRequest _Resquest = WebRequest.Create( _SoftwareUpdateServer + string.Format("TorsaNexinal_Index{0}.txt?NoCache={1}",_OS,Guid.NewGuid().ToString("N")));
                 _Resquest.CachePolicy = new System.Net.Cache.HttpRequestCachePolicy(System.Net.Cache.HttpRequestCacheLevel.NoCacheNoStore);
@@ -825,7 +825,7 @@ namespace WinUI
                         {
 
                             ControlHelper.Platform _Plat = ControlHelper.GetPlatform();
-                            string _FileExt = _Plat == ControlHelper.Platform.Mono_Mac ? "dmg" : _Plat == ControlHelper.Platform.Net_Win ? "msi" : string.Empty;
+                            string _FileExt = _Plat == ControlHelper.Platform.Mac ? "dmg" : _Plat == ControlHelper.Platform.Windows ? "msi" : string.Empty;
 
                             Process _Process = new Process() { StartInfo = new ProcessStartInfo(Path.Combine(_PreparedFolder, "TorsaNex." + _FileExt)) };
                             _Process.Start();
@@ -981,7 +981,7 @@ namespace WinUI
                         {
                             _DeviceHelper.CancelEvent();
                         });
-                        bgwUpdate.RunWorkerAsync(new object[] { _Password, ofdUpdate.FileName, SerialCommunication.BaudRates.BAUD_57600 });
+                        bgwUpdate.RunWorkerAsync(new object[] { _Password, ofdUpdate.FileName, SerialCommunication.BaudRates.n057600 });
                         _FrmAsync.ShowDialog();
                     }
                 }
@@ -1042,7 +1042,7 @@ namespace WinUI
             }
             if (_Success)
             {
-                _Success = _DeviceHelper.SendCR(DeviceHelper.States.PicoDos_ProgramReceived, 5000);
+                _Success = _DeviceHelper.SendCR(DeviceHelper.States.Pico, 5000);
             }
 
             if (_Success)
@@ -1052,12 +1052,12 @@ namespace WinUI
 
             if (_Success)
             {
-                _Success = _DeviceHelper.SendCurrentTime(DeviceHelper.States.PicoDos_ProgramReceived);
+                _Success = _DeviceHelper.SendCurrentTime(DeviceHelper.States.Pico);
             }
 
             if (_Success)
             {
-                _Success = _DeviceHelper.SendCR(DeviceHelper.States.PicoDos_IsTime, 2000);
+                _Success = _DeviceHelper.SendCR(DeviceHelper.States.TimePrompt, 2000);
             }
 
             if (_Success)

@@ -436,7 +436,7 @@ namespace WinUI
                         bgwInstruction.ReportProgress(0, new object[] { "UploadProgress", Instruction.Index, _e });
                     };
 
-                    _Success = _DeviceHelper.UploadProgram_CF2(Instruction.Send, SerialCommunication.BaudRates._115200);
+                    _Success = _DeviceHelper.UploadProgram_CF2(Instruction.Send, SerialCommunication.BaudRates.n115200);
                     Instruction.FileTest(_Success);
 
 

@@ -867,7 +867,7 @@ namespace WinUInative
             {
                 byte[] _HandlerBytes = new byte[28];
                 _File.Read(_HandlerBytes, 0, _HandlerBytes.Length);
-                PCMHandler _Handler = DataConversion.BytesToStruct<PCMHandler>(_HandlerBytes, type: DataConversion.Endian.Big);
+                PCMHandler _Handler = DataConversion.BytesToStruct<PCMHandler>(_HandlerBytes, _Endian: DataConversion.Endian.Big);
 
                 byte[] _Response = null;
                 // The LOAD command carries the baud rate, start address and size, each as 8 hex
@@ -948,7 +948,7 @@ namespace WinUInative
             {
                 byte[] _HandlerBytes = new byte[28];
                 _File.Read(_HandlerBytes, 0, _HandlerBytes.Length);
-                PCMHandler _Handler = DataConversion.BytesToStruct<PCMHandler>(_HandlerBytes, type: DataConversion.Endian.Big);
+                PCMHandler _Handler = DataConversion.BytesToStruct<PCMHandler>(_HandlerBytes, _Endian: DataConversion.Endian.Big);
 
                 byte[] _Response = null;
                 byte[] _ToSend = string.Format(@"LOAD {0:X8} {1:X8} {2:X8}" + '\r', (int)BaudRate, _Handler.StartAddress, _Handler.TransferSize).Select(_S => (byte)_S).ToArray();

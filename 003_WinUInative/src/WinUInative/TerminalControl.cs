@@ -99,7 +99,7 @@ namespace WinUInative
             { Eto.Forms.Keys.D9, new char[]{ '9', '(' } },
 
             //NumLock + numpad
-            { Eto.Forms.Keys.KeypadDecimal, new char[]{ '.', 'd' } },
+            { Eto.Forms.Keys.Decimal, new char[]{ '.', 'd' } },
             { Eto.Forms.Keys.Keypad0, new char[]{ '0', 'p'} },
             { Eto.Forms.Keys.Keypad1, new char[]{ '1', 'e'} },
             { Eto.Forms.Keys.Keypad2, new char[]{ '2', 'f'} },
@@ -523,7 +523,7 @@ namespace WinUInative
                 return new frmTerminalControlSettings.Settings(new frmTerminalControlSettings.VisualSettings(new Eto.Drawing.Font(base.Font.FamilyName, base.Font.Size, fsFontStyle), base.BackgroundColor, base.TextColor, base.Wrap),
                                                                new frmTerminalControlSettings.ComSettings(_Serial.iPortName, (int)_Serial.iBaudRate, Enum.GetName(typeof(Parity), _Serial.iParity), (int)_Serial.iDataBits, (int)_Serial.iStopBits, "None", false, false),
                                                                new frmTerminalControlSettings.GeneralSettings(ShowSettingsOnStartup, UseRentaTorSettings, ShowCaptureFolderTypeWarning, CheckForUpdatesOnStartup, InstrumentType),
-                                                               FormSettings);
+                                                               FormSettings, frmTerminalControlSettings.OptionsType.Both);
             }
         }
 
@@ -942,7 +942,7 @@ namespace WinUInative
         private bool IsCapsLockOn()
         {
             bool bOn = false;
-            if (ControlHelper.GetPlatform() == System.PlatformID.Win32S)
+            if (ControlHelper.GetPlatform() == ControlHelper.Platform.Windows)
                 bOn = Console.CapsLock;
 
             return bOn;

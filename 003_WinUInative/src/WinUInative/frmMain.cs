@@ -865,7 +865,7 @@ namespace WinUInative
 
 
             bgwUpdate.ReportProgress(1, new object[] { false, "Preparing update." });
-            _DeviceHelper.WakeUp();
+            _DeviceHelper.WakeUp(3);
 
             if (_Success)
             {

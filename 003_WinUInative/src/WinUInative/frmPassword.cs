@@ -111,7 +111,7 @@ namespace WinUInative
                                         new Eto.Forms.TableCell { Control = this.btnCancel }, null }
                                 }
                             }
-                        }, true)
+                        }, centered: true)
                 }
             };
             this.Padding = new Eto.Drawing.Padding(10, 0, 10, 10);

@@ -223,8 +223,8 @@ namespace WinUInative
             {
                 Spacing = new Size(2, 8),
                 Rows = {
-                    TableLayout.AutoSized(pnlListening,true),
-                    TableLayout.AutoSized(pnlConnect,true),
+                    TableLayout.AutoSized(pnlListening,centered: true),
+                    TableLayout.AutoSized(pnlConnect,centered: true),
                     TableLayout.AutoSized( new TableLayout
                     {
                         Rows = {
@@ -232,7 +232,7 @@ namespace WinUInative
                                 Cells = { null, new TableCell { Control = btnOk }, null }
                             }
                         }
-                    },true)
+                    },centered: true)
 
                 }
             };
