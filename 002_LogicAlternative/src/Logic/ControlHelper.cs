@@ -204,9 +204,8 @@ namespace Logic
         }
         public static String ApplicationDirectory
         {
-            // Uses the process's main module, so this is the host executable's folder, not
-            // necessarily the one holding this library.
-            get { return Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName); }
+            // The program's own folder: under Mono the process's main module is mono itself.
+            get { return AppDomain.CurrentDomain.BaseDirectory; }
         }
         #endregion
     }//end class ControlHelper

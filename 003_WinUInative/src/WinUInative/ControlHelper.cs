@@ -74,9 +74,8 @@ namespace WinUInative
         {
             get
             {
-                // Uses the main module of the running process, so when hosted by another
-                // executable this is that host's folder.
-                return System.IO.Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName);
+                // The program's own folder: run as `dotnet TorsaNex.dll` the process's main module is dotnet itself.
+                return System.AppContext.BaseDirectory;
             }
         }
 
