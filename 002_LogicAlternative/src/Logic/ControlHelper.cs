@@ -202,6 +202,14 @@ namespace Logic
             Linux,
             Mac
         }
+        /// <summary>
+        /// Start information that opens a file, folder or address with the desktop's opener. Mono on
+        /// Linux no longer hands a shell-execute start to xdg-open, so there xdg-open is started itself.
+        /// </summary>
+        public static ProcessStartInfo ShellStartInfo(String _Path)
+        {
+            return GetPlatform() == Platform.Linux ? new ProcessStartInfo("xdg-open", "\"" + _Path + "\"") : new ProcessStartInfo(_Path);
+        }
         public static String ApplicationDirectory
         {
             // The program's own folder: under Mono the process's main module is mono itself.

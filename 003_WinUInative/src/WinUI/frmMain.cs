@@ -827,7 +827,7 @@ namespace WinUI
                             ControlHelper.Platform _Plat = ControlHelper.GetPlatform();
                             string _FileExt = _Plat == ControlHelper.Platform.Mac ? "dmg" : _Plat == ControlHelper.Platform.Windows ? "msi" : string.Empty;
 
-                            Process _Process = new Process() { StartInfo = new ProcessStartInfo(Path.Combine(_PreparedFolder, "TorsaNex." + _FileExt)) };
+                            Process _Process = new Process() { StartInfo = ControlHelper.ShellStartInfo(Path.Combine(_PreparedFolder, "TorsaNex." + _FileExt)) };
                             _Process.Start();
 
                             // Delay to give time to close app.
@@ -1388,7 +1388,7 @@ namespace WinUI
             if (txtTerminal.SessionCaptures.Length > 0)
             {
                 txtTerminal.SaveCaptures();
-                Process _Process = new Process() { StartInfo = new ProcessStartInfo(txtTerminal.SessionCaptures[txtTerminal.SessionCaptures.Length - 1]) };
+                Process _Process = new Process() { StartInfo = ControlHelper.ShellStartInfo(txtTerminal.SessionCaptures[txtTerminal.SessionCaptures.Length - 1]) };
                 _Process.Start();
             }
             else
@@ -1618,7 +1618,7 @@ namespace WinUI
         {
             // Open log file
             txtTerminal.SaveLog();
-            Process _Process = new Process() { StartInfo = new ProcessStartInfo(txtTerminal.LogFilePath) };
+            Process _Process = new Process() { StartInfo = ControlHelper.ShellStartInfo(txtTerminal.LogFilePath) };
             _Process.Start();
         }
 
@@ -1628,7 +1628,7 @@ namespace WinUI
         {
             // Open log folder
             txtTerminal.SaveLog();
-            Process _Process = new Process() { StartInfo = new ProcessStartInfo(Path.GetDirectoryName(txtTerminal.LogFilePath)) };
+            Process _Process = new Process() { StartInfo = ControlHelper.ShellStartInfo(Path.GetDirectoryName(txtTerminal.LogFilePath)) };
             _Process.Start();
         }
 
@@ -1795,7 +1795,9 @@ namespace WinUI
 
             if (File.Exists(_File))
             {
-                new Process() { StartInfo = new ProcessStartInfo(Path.GetFileName(_File)) { WorkingDirectory = Path.GetDirectoryName(_File) } }.Start();
+                Process _Process = new Process() { StartInfo = ControlHelper.ShellStartInfo(Path.GetFileName(_File)) };
+                _Process.StartInfo.WorkingDirectory = Path.GetDirectoryName(_File);
+                _Process.Start();
             }
             else
             {
