@@ -30,10 +30,10 @@ namespace WinUInative
         #endregion
 
         #region Settings
-        private string _SettingsPath;
+        private string _SettingsPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "TorsaNex", "Settings.xml");
 
-        private int _LogBufferSize;
-        private int _CaptureBufferSize;
+        private int _LogBufferSize = 100;
+        private int _CaptureBufferSize = 10;
         #endregion
 
         #region Unprintable Characters
@@ -743,6 +743,7 @@ namespace WinUInative
 
             if (!Directory.Exists(sLogDirectory))
                 Directory.CreateDirectory(sLogDirectory);
+            Directory.CreateDirectory(Path.GetDirectoryName(_SettingsPath));
         }
         #endregion
 

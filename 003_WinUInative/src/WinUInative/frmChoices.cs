@@ -149,7 +149,7 @@ namespace WinUInative
                 }
                 if (sel != null)
                 {
-                    _ComboBox.SelectedKey = sel.ToString();
+                    _ComboBox.SelectedKey = ((ListItem)sel).Key;
                 }
                 pnlChoices.Items.Add(_ComboBox);
             }

@@ -451,7 +451,7 @@ namespace WinUInative
             lliFlowControl.Add(new string[] { "Software", "SW" });
 
             foreach (string[] lsS in lliFlowControl)
-                cboFlowControl.Items.Add(lsS[1], lsS[0]);
+                cboFlowControl.Items.Add(lsS[0], lsS[1]);
 
             // Font size keys are parsed back to int in SetParameters, so every entry must be a
             // whole number.
