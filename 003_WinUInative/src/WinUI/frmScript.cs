@@ -113,9 +113,9 @@ namespace WinUI
 
                                     if (!_Instruction.IsFile){
                                         // AppendLine added a line break after the last body line.
-                                        // Removing the final two characters drops that trailing
-                                        // "\r\n", so "A\r\nB\r\n" becomes "A\r\nB".
-                                        _SendBuilder.Remove(_SendBuilder.Length - 2, 2);
+                                        // Removing the final Environment.NewLine drops that trailing
+                                        // "\r\n" ("\n" on Mono), so "A\r\nB\r\n" becomes "A\r\nB".
+                                        _SendBuilder.Remove(_SendBuilder.Length - Environment.NewLine.Length, Environment.NewLine.Length);
                                         _Instruction.Send = _SendBuilder.ToString();
                                         _SendBuilder.Clear();
                                     }
@@ -133,7 +133,7 @@ namespace WinUI
                                     }
                                     while (!sr.EndOfStream && !_Line.StartsWith("--MRL"));
                                 
-                                    _ReceiveBuilder.Remove(_ReceiveBuilder.Length - 2, 2);
+                                    _ReceiveBuilder.Remove(_ReceiveBuilder.Length - Environment.NewLine.Length, Environment.NewLine.Length);
                                     _Instruction.ExpectedReceive = _ReceiveBuilder.ToString();
                                     _ReceiveBuilder.Clear();
                                 }
