@@ -73,6 +73,11 @@ namespace Eto.Mac
                 Size _Size = (Size)Get("Size", typeof(Size));
                 return name == "Width" ? _Size.Width : _Size.Height;
             }
+            if (name == "VisualControls" && Widget is Container _Container)
+            {
+                // Containers hand Load and the other lifecycle events on to their controls.
+                return _Container.Controls;
+            }
             lock (_Bag)
             {
                 if (_Bag.TryGetValue(name, out object _Value))
@@ -129,6 +134,14 @@ namespace Eto.Mac
             if (type.IsValueType)
             {
                 return Activator.CreateInstance(type);
+            }
+            if (name == "TextColor")
+            {
+                return SystemColors.ControlText;
+            }
+            if (name == "BackgroundColor")
+            {
+                return this is TextHandler ? SystemColors.ControlBackground : Colors.Transparent;
             }
             if (type == typeof(Font))
             {
@@ -187,6 +200,12 @@ namespace Eto.Mac
             Range<int> _Range = (Range<int>)Get("Selection", typeof(Range<int>));
             int _Start = Math.Clamp(_Range.Start, 0, Text.Length);
             return (_Start, Math.Clamp(_Range.End + 1, _Start, Text.Length));
+        }
+
+        protected override object Default(string name, Type type)
+        {
+            // A text view's own default font on the Mac is Helvetica 12.
+            return name == "Font" && Is<TextArea.IHandler>() ? new Font("Helvetica", 12) : base.Default(name, type);
         }
 
         protected override object Get(string name, Type type)
@@ -303,7 +322,7 @@ namespace Eto.Mac
                 return base.Call(name, args, returnType);
             }
             DialogResult _Given = Answer();
-            Console.Error.WriteLine("[Eto.Mac stand-in] {0} answered {1}", Widget?.GetType().Name, _Given);
+            Console.Error.WriteLine("[Eto.Mac stand-in] {0} answered {1}", Widget?.GetType().Name ?? "MessageBox", _Given);
             return _Given;
         }
 
@@ -338,6 +357,88 @@ namespace Eto.Mac
                 return DialogResult.Ok;
             }
             return DialogResult.Cancel;
+        }
+    }
+
+    /// <summary>
+    /// FixedMaskedTextProvider (MaskedTextBox): the mask work is .NET's own MaskedTextProvider.
+    /// </summary>
+    public class MaskHandler : BagHandler
+    {
+        private System.ComponentModel.MaskedTextProvider _Provider;
+
+        protected override object Default(string name, Type type)
+        {
+            return name == "IncludeLiterals" ? true : base.Default(name, type);
+        }
+
+        protected override object Get(string name, Type type)
+        {
+            switch (name)
+            {
+                case "Text":
+                    return _Provider.ToString((bool)Get("IncludePrompt", typeof(bool)), (bool)Get("IncludeLiterals", typeof(bool)));
+                case "DisplayText":
+                    return _Provider.ToDisplayString();
+                case "MaskCompleted":
+                    return _Provider.MaskCompleted;
+                case "MaskFull":
+                    return _Provider.MaskFull;
+                case "IsEmpty":
+                    return _Provider.AssignedEditPositionCount == 0;
+                case "EditPositions":
+                    return Enumerable.Range(0, _Provider.Length).Where(_Provider.IsEditPosition).ToArray();
+                case "Mask":
+                    return _Provider.Mask;
+                case "Culture":
+                    return _Provider.Culture;
+                default:
+                    return base.Get(name, type);
+            }
+        }
+
+        protected override void Set(string name, object value, Type type)
+        {
+            if (name == "Text")
+            {
+                _Provider.Set((string)value ?? string.Empty);
+            }
+            else
+            {
+                base.Set(name, value, type);
+            }
+        }
+
+        protected override object Call(string name, object[] args, Type returnType)
+        {
+            switch (name)
+            {
+                case "Create":
+                    _Provider = new System.ComponentModel.MaskedTextProvider((string)args[0], (System.Globalization.CultureInfo)args[1], (bool)args[2], '_', '\0', (bool)args[3]);
+                    break;
+                case "Insert":
+                case "Replace":
+                    int _Position = (int)args[1];
+                    bool _Done = name == "Insert" ? _Provider.InsertAt((char)args[0], _Position, out int _At, out _) : _Provider.Replace((char)args[0], _Position, out _At, out _);
+                    if (_Done)
+                    {
+                        int _Next = _Provider.FindEditPositionFrom(_At + 1, true);
+                        args[1] = _Next < 0 ? _Provider.Length : _Next;
+                    }
+                    return _Done;
+                case "Delete":
+                case "Clear":
+                    int _Start = (int)args[0];
+                    int _Length = Math.Max(1, (int)args[1]);
+                    int _From = (bool)args[2] ? _Start : _Start - _Length;
+                    if (_From < 0 || _From >= _Provider.Length)
+                    {
+                        return false;
+                    }
+                    args[0] = _From;
+                    return _Provider.RemoveAt(_From, _From + _Length - 1);
+            }
+            return base.Call(name, args, returnType);
         }
     }
 

@@ -78,6 +78,7 @@ namespace Eto.Mac
             Register<TextArea.IHandler, TextHandler>();
             Register<TextBox.IHandler, TextHandler>();
             Register<PasswordBox.IHandler, TextHandler>();
+            Register<FixedMaskedTextProvider.IHandler, MaskHandler>();
 
             // Menus and tool bar
             Register<MenuBar.IHandler, BagHandler>();
