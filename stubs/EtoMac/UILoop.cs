@@ -27,6 +27,9 @@ namespace Eto.Mac
         private static Thread _UIThread;
         private static volatile bool _Running;
         private static volatile bool _Quit;
+
+        /// <summary>Set while Quit closes the windows, so that closing the main form does not quit again.</summary>
+        internal static bool Quitting { get; private set; }
         private static PosixSignalRegistration[] _Signals;
 
         #endregion
@@ -105,13 +108,21 @@ namespace Eto.Mac
             {
                 return;
             }
-            foreach (Window _Window in ((Application)Widget).Windows.Reverse().ToList())
+            try
             {
-                _Window.Close();
-                if (_Window.Handler is WindowHandler _Handler && _Handler.IsOpen)
+                Quitting = true;
+                foreach (Window _Window in ((Application)Widget).Windows.Reverse().ToList())
                 {
-                    return;
+                    _Window.Close();
+                    if (_Window.Handler is WindowHandler _Handler && _Handler.IsOpen)
+                    {
+                        return;
+                    }
                 }
+            }
+            finally
+            {
+                Quitting = false;
             }
             _Quit = true;
             _Queue.Add(() => { });
@@ -297,7 +308,7 @@ namespace Eto.Mac
             Console.Error.WriteLine("[Eto.Mac stand-in] window closed: " + Get("Title", typeof(string)));
             Set("Visible", false, typeof(bool));
             Raise(Widget, "OnClosed", EventArgs.Empty);
-            if (Widget == Application.Instance?.MainForm)
+            if (Widget == Application.Instance?.MainForm && !ApplicationHandler.Quitting)
             {
                 Application.Instance.Quit();
             }
