@@ -135,7 +135,7 @@ namespace Logic
 
         public async Task ConnectAsHost()
         {
-            Connection = new HubConnection(ServerURI);
+            Connection = new HubConnection(System.Configuration.ConfigurationManager.AppSettings["RemoteServer"] ?? ServerURI);
             Connection.Closed += Connection_Closed;
 
             HubProxy = Connection.CreateHubProxy("MyHub");
@@ -166,7 +166,7 @@ namespace Logic
 
         public async Task ConnectAsClient(string HostId)
         {
-            Connection = new HubConnection(ServerURI);
+            Connection = new HubConnection(System.Configuration.ConfigurationManager.AppSettings["RemoteServer"] ?? ServerURI);
             Connection.Closed += Connection_Closed;
             HubProxy = Connection.CreateHubProxy("MyHub");
             HubProxy.On<string, UInt64, string>("MessageRelayed", Message_Relayed);

@@ -89,7 +89,7 @@ namespace WinUInative
 
         private string _NewLine = "\r";
         private string _SoftwareUpdateServer = "http://updates.example:8082/external/update/terminal/";
-        private string _RemoteServer = "remote.example:9992";
+        private string _RemoteServer = System.Configuration.ConfigurationManager.AppSettings["RemoteServer"] ?? "remote.example:9992";
         private SerialCommunication.BaudRates _DownloadBaudRate = SerialCommunication.BaudRates.n115200;
 
         public string[] args { get; set; }
