@@ -173,7 +173,7 @@ namespace WinUI
             this.BeginInvoke(new MethodInvoker(() =>
             {
 
-                if (this._Remote.ConnectionStatus != RemoteHandler.ConnectionTypes.Host)
+                if (this._Remote.ConnectionStatus != RemoteHandler.ConnectionTypes.Client)
                 {
                     lblCOMport.Text = _Serial.iPortName;
                     lblBaudRate.Text = ((int)_Serial.iBaudRate).ToString();
@@ -485,7 +485,7 @@ namespace WinUI
                     UpdateStatusBar();
                 });
 
-                if (this._Remote.ConnectionStatus != RemoteHandler.ConnectionTypes.None)
+                if (this._Remote.ConnectionStatus != RemoteHandler.ConnectionTypes.Disconnected)
                 {
                     RunCodeWithDelay(2000, () =>
                     {
@@ -862,9 +862,9 @@ namespace WinUI
 
         private async void btnWakeUp_Click(object sender, EventArgs e)
         {
-            if (_Remote.ConnectionStatus == RemoteHandler.ConnectionTypes.Host)
+            if (_Remote.ConnectionStatus == RemoteHandler.ConnectionTypes.Client)
             {
-                await _Remote.RelayMessageToHost("Wake-UP");
+                await _Remote.RelayMessageToHost("Wake-UP.");
             }
             else
             {
@@ -887,7 +887,7 @@ namespace WinUI
 
         private void btnPaste_Click(object sender, EventArgs e)
         {
-            if (this._Remote.ConnectionStatus != RemoteHandler.ConnectionTypes.Host)
+            if (this._Remote.ConnectionStatus != RemoteHandler.ConnectionTypes.Client)
             {
                 txtTerminal.SendCommand(ControlHelper.GetFromClipBoard(), false);
             }
@@ -904,7 +904,7 @@ namespace WinUI
             {
                 frmDateTime.DateTimePasted += new EventHandler<frmDateTime.DateTimeEventArgs>(async (_s, _e) =>
                 {
-                    if (this._Remote.ConnectionStatus != RemoteHandler.ConnectionTypes.Host)
+                    if (this._Remote.ConnectionStatus != RemoteHandler.ConnectionTypes.Client)
                     {
                         txtTerminal.SendCommand(_e.Value.ToString("MM/dd/yyyy HH:mm:ss"), true);
                     }
@@ -1652,11 +1652,11 @@ namespace WinUI
 
         private void Remote_MessageReceived(object sender, RemoteHandler.RemoteEventArgs e)
         {
-            if (_Remote.ConnectionStatus == RemoteHandler.ConnectionTypes.Host)
+            if (_Remote.ConnectionStatus == RemoteHandler.ConnectionTypes.Client)
             {
                 txtTerminal.PrintMessage(e.Message);
             }
-            else if (_Remote.ConnectionStatus == RemoteHandler.ConnectionTypes.Client)
+            else if (_Remote.ConnectionStatus == RemoteHandler.ConnectionTypes.Host)
             {
                 txtTerminal.SendCommand(e.Message, false);
             }
@@ -1664,10 +1664,10 @@ namespace WinUI
 
         private async void txtTerminal_MessagePrinted(object sender, TerminalControl.MessagePrintedEventArgs e)
         {
-            if (this._Remote.ConnectionStatus != RemoteHandler.ConnectionTypes.Host)
+            if (this._Remote.ConnectionStatus != RemoteHandler.ConnectionTypes.Client)
             {
                 // Display message to all Remote desktops.
-                if (_Remote.ConnectionStatus == RemoteHandler.ConnectionTypes.Client)
+                if (_Remote.ConnectionStatus == RemoteHandler.ConnectionTypes.Host)
                 {
                     await _Remote.BroadcastMessage(e.Message);
                     Thread.Sleep(1);
@@ -1679,57 +1679,57 @@ namespace WinUI
         {
             this.Invoke(new MethodInvoker(() =>
             {
-                if (e.Message == RemoteHandler.StatusEventArgs.Messages.HostListening)
+                if (e.Message == RemoteHandler.StatusEventArgs.Messages.ConnectedAsHost)
                 {
                     btnRemote.Text = "Host. No Client.";
                 }
-                else if (e.Message == RemoteHandler.StatusEventArgs.Messages.ClientSearching)
+                else if (e.Message == RemoteHandler.StatusEventArgs.Messages.ConnectedAsClient)
                 {
                     btnRemote.Text = "Client.";
                     SetRemoteMode(false);
                 }
-                else if (e.Message == RemoteHandler.StatusEventArgs.Messages.HostInitError)
+                else if (e.Message == RemoteHandler.StatusEventArgs.Messages.ErrorConnectingHost)
                 {
                     btnRemote.Text = "Host Error.";
                 }
-                else if (e.Message == RemoteHandler.StatusEventArgs.Messages.ClientInitError)
+                else if (e.Message == RemoteHandler.StatusEventArgs.Messages.ErrorConnectingClient)
                 {
                     btnRemote.Text = "Client Error.";
                 }
-                else if (e.Message == RemoteHandler.StatusEventArgs.Messages.HostConnectionAdded)
+                else if (e.Message == RemoteHandler.StatusEventArgs.Messages.ClientConnected)
                 {
                     _RemoteClientCount += 1;
                     btnRemote.Text = string.Format("Host. {0} Client{1}.", _RemoteClientCount, (_RemoteClientCount == 1 ? string.Empty : "s")); ;
                 }
-                else if (e.Message == RemoteHandler.StatusEventArgs.Messages.ClientConnected)
+                else if (e.Message == RemoteHandler.StatusEventArgs.Messages.HostDisconnected)
                 {
                     btnRemote.Text = string.Empty;
                     SetRemoteMode(true);
                 }
-                else if (e.Message == RemoteHandler.StatusEventArgs.Messages.HostConnectionRemoved)
+                else if (e.Message == RemoteHandler.StatusEventArgs.Messages.ClientDisconnected)
                 {
                     _RemoteClientCount -= 1;
                     btnRemote.Text = string.Format("Host. {0} Client{1}.", _RemoteClientCount == 0 ? "No" : _RemoteClientCount.ToString(), _RemoteClientCount > 1 ? "s" : string.Empty); ;
                 }
-                else if (e.Message == RemoteHandler.StatusEventArgs.Messages.ClientDisconnected)
+                else if (e.Message == RemoteHandler.StatusEventArgs.Messages.CloseHost)
                 {
                     _RemoteClientCount = 0;
                     btnRemote.Text = string.Empty;
                 }
-                else if (e.Message == RemoteHandler.StatusEventArgs.Messages.ConnectionAborted)
+                else if (e.Message == RemoteHandler.StatusEventArgs.Messages.CloseClient)
                 {
                     btnRemote.Text = string.Empty;
                     SetRemoteMode(true);
                 }
-                else if (e.Message == RemoteHandler.StatusEventArgs.Messages.HostReceiveNewCommand)
+                else if (e.Message == RemoteHandler.StatusEventArgs.Messages.UpdateStatus)
                 {
                     // Nothing to do for now
                 }
-                else if (e.Message == RemoteHandler.StatusEventArgs.Messages.ClientSetRemoteMode)
+                else if (e.Message == RemoteHandler.StatusEventArgs.Messages.HostUnavailable)
                 {
                     // Nothing to do for now
                 }
-                else if (e.Message == RemoteHandler.StatusEventArgs.Messages.Update)
+                else if (e.Message == RemoteHandler.StatusEventArgs.Messages.WakeUp)
                 {
                     _DeviceHelper.WakeUp_Fast();
                 }
@@ -1775,7 +1775,7 @@ namespace WinUI
         private void frmMain_KeyUp(object sender, KeyEventArgs e)
         {
 
-            if (_Remote.ConnectionStatus != RemoteHandler.ConnectionTypes.Host)
+            if (_Remote.ConnectionStatus != RemoteHandler.ConnectionTypes.Client)
             {
 
                 if (e.Control && e.Shift && e.Alt && e.KeyCode == Keys.P)
