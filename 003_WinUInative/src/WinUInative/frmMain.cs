@@ -1254,7 +1254,7 @@ namespace WinUInative
             {
                 cmdSettings.Enabled = State;
                 cmdFirmwareUpdate.Enabled = State;
-                if (State)
+                if (!State)
                 {
                     if (_Serial.IsOpen)
                     {
