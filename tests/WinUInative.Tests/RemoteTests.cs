@@ -48,7 +48,8 @@ public class RemoteTests : IClassFixture<RelayFixture>
         Assert.Equal(Status.ClientConnected, Next(_Host.Status));
 
         string[] _Lines = Enumerable.Range(1, 20).Select(i => "line " + i + "\r\n").ToArray();
-        await Task.WhenAll(_Lines.Select(_Host.Remote.BroadcastMessage).ToArray());
+        await _Host.Remote.BroadcastMessage(_Lines[0]); // the first that comes sets where the client's order starts
+        await Task.WhenAll(_Lines.Skip(1).Select(_Host.Remote.BroadcastMessage).ToArray());
         Assert.Equal(_Lines, _Lines.Select(_L => Next(_Client.Received)));
 
         await _Client.Remote.RelayMessageToHost("dir\r");
