@@ -1,0 +1,73 @@
+// Instrument jobs of Logic's DeviceHelper against the instrument stand-in (stubs/device), through
+// Logic.SerialCommunication as WinUI uses it. Under Mono the replies arrive only through
+// ExtendedSerialPort's DataReceived poll (and the port opens only with device.sh's ptyshim.so).
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Xunit;
+
+namespace Logic.Tests
+{
+    public class DeviceTests
+    {
+        private static SerialCommunication Open(DeviceStandIn Device)
+        {
+            return new SerialCommunication(Device.Port) { iEncoding = Encoding.GetEncoding("windows-1250") };
+        }
+
+        [Fact]
+        public void WriteAndRead_GetsTheMainMenu()
+        {
+            using (DeviceStandIn _Device = new DeviceStandIn())
+            using (SerialCommunication _Serial = Open(_Device))
+            {
+                Assert.EndsWith("Selection  [ ] ? ", _Serial.WriteAndRead(string.Empty));
+            }
+        }
+
+        [Fact]
+        public void WakeUp_WakesTheInstrumentFromSleep()
+        {
+            using (DeviceStandIn _Device = new DeviceStandIn())
+            using (SerialCommunication _Serial = Open(_Device))
+            {
+                DeviceHelper _Helper = new DeviceHelper(_Serial);
+                Assert.True(_Helper.Sleep());
+                Assert.True(_Helper.WakeUp(3));
+            }
+        }
+
+        [Fact]
+        public void EnterPicoDos_WithAWrongPasswordFails()
+        {
+            using (DeviceStandIn _Device = new DeviceStandIn("--password", "secret"))
+            using (SerialCommunication _Serial = Open(_Device))
+            {
+                Assert.False(new DeviceHelper(_Serial).EnterPicoDos("wrong"));
+            }
+        }
+
+        [Fact]
+        public void UploadProgram_CF2_LoadsTheProgram()
+        {
+            using (DeviceStandIn _Device = new DeviceStandIn("--password", "secret"))
+            using (SerialCommunication _Serial = Open(_Device))
+            {
+                // A PicoDOS program (not an app): 28-byte big-endian header, 1500 text and 100 data bytes.
+                byte[] _Code = Enumerable.Range(0, 1600).Select(_I => (byte)(_I * 7)).ToArray();
+                byte[] _Header = new byte[28];
+                _Header[1] = 0x07;
+                _Header[4] = 0x05; _Header[5] = 0xDC;
+                _Header[9] = 0x64;
+                string _Path = Path.Combine(_Device.Folder, "prog.run");
+                File.WriteAllBytes(_Path, _Header.Concat(_Code).ToArray());
+
+                DeviceHelper _Helper = new DeviceHelper(_Serial);
+                Assert.True(_Helper.EnterPicoDos("secret"));
+                Assert.True(_Helper.UploadProgram_CF2(_Path, SerialCommunication.BaudRates.n115200));
+                Assert.Equal(_Code, File.ReadAllBytes(Path.Combine(_Device.Folder, "load.bin")));
+            }
+        }
+    }
+}
