@@ -181,8 +181,11 @@ namespace Device
                     break;
 
                 case States.SRecordsEnd:
+                    // 0xFF 0x25 ends the records: the 0x25 is echoed alone (the host reads one byte
+                    // and discards the rest, after which .NET raises DataReceived again only once
+                    // more bytes have come than were discarded); Y runs the program.
                     if (b == 0x25)
-                        Reply.Append("\r\n" + _Records.Count + " S records loaded. Run ? ");
+                        Reply.Append('%');
                     else if (b == 'Y')
                     {
                         _State = States.Pico;
