@@ -311,20 +311,21 @@ namespace Device
             if (Send && !File.Exists(FileName))
                 return "\r\nNo file " + FileName + "\r\n" + (_State == States.Pico ? PICO : "Selection  [ ] ? ");
 
-            _Transfer = new string[] { Send ? "sx -k -b" : "rx -c -b", FileName };
+            _Transfer = new string[] { Send ? "sx -k -b" : "rx -c -b -U", FileName };
             return Send
                 ? "\r\nSending " + FileName + " (" + new FileInfo(FileName).Length + " bytes) by X-Modem: start the X-Modem receive.\r\n"
                 : "\r\nReady to receive " + FileName + " by X-Modem: start the X-Modem send.\r\n";
         }
 
         /// <summary>
-        /// Hands the pty to lrzsz until the transfer ends; nothing is sent after it.
+        /// Hands the pty to lrzsz (through socat) until the transfer ends; nothing is sent after it.
         /// </summary>
         private static void RunTransfer()
         {
             ProcessStartInfo _Start = new ProcessStartInfo("/bin/sh") { UseShellExecute = false };
             _Start.ArgumentList.Add("-c");
-            _Start.ArgumentList.Add("exec " + _Transfer[0] + " \"$1\" < \"$0\" > \"$0\"");
+            // Through socat's pipe: lrzsz flushes its terminal on exit, which on the pty itself would drop its last ACK.
+            _Start.ArgumentList.Add("exec socat FILE:\"$0\",raw,echo=0 EXEC:\"" + _Transfer[0] + " $1\"");
             _Start.ArgumentList.Add(_PtyPath);
             _Start.ArgumentList.Add(_Transfer[1]);
             using (Process _Process = Process.Start(_Start))
