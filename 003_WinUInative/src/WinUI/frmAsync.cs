@@ -176,7 +176,7 @@ namespace WinUI
             this.MinimizeBox = false;
             this.ShowIcon = false;
             this.ShowInTaskbar = false;
-            this.StartPosition = FormStartPosition.CenterParent;
+            this.StartPosition = FormStartPosition.CenterScreen;
             this.pnlFrame.ResumeLayout(false);
             this.ResumeLayout(false);
         }

@@ -106,8 +106,8 @@ namespace WinUI
                     }
                     _Choice.Text = _Choices.ChoiceItems[i].Description;
                     _Choice.Tag = _Choices.ChoiceItems[i].Value;
-                    _Choice.Location = new Point(0, i * 23);
-                    _Choice.Size = new Size(_Inner, 22);
+                    _Choice.Location = new Point(0, i * 21);
+                    _Choice.Size = new Size(_Inner, 20);
                     pnlChoices.Controls.Add(_Choice);
                 }
             }
@@ -183,7 +183,7 @@ namespace WinUI
             this.MinimizeBox = false;
             this.ShowIcon = false;
             this.ShowInTaskbar = false;
-            this.StartPosition = FormStartPosition.CenterParent;
+            this.StartPosition = FormStartPosition.CenterScreen;
             this.ResumeLayout(false);
         }
 

@@ -132,7 +132,7 @@ namespace WinUI
             this.MinimizeBox = false;
             this.ShowIcon = false;
             this.ShowInTaskbar = false;
-            this.StartPosition = FormStartPosition.CenterParent;
+            this.StartPosition = FormStartPosition.CenterScreen;
             this.Text = "Confirmation";
             this.ResumeLayout(false);
         }
