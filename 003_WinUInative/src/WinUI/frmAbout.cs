@@ -32,6 +32,7 @@ namespace WinUI
             lblProgram.Text = Application.ProductName;
             lblVersion.Text = "Version " + Application.ProductVersion;
             lblDescription.Text = string.Format(_Text, Configuration, SerialNumber);
+            lnkWebsite.Left = (ClientSize.Width - lnkWebsite.PreferredWidth) / 2;
         }
 
         #region Event Handling
@@ -84,21 +85,22 @@ namespace WinUI
             // lblDescription
             //
             this.lblDescription.Location = new Point(10, 126);
-            this.lblDescription.Size = new Size(300, 150);
+            this.lblDescription.Size = new Size(300, 168);
             this.lblDescription.TextAlign = ContentAlignment.TopCenter;
             //
             // lnkWebsite
             //
-            this.lnkWebsite.Location = new Point(10, 280);
-            this.lnkWebsite.Size = new Size(300, 16);
+            this.lnkWebsite.AutoSize = true;
+            this.lnkWebsite.Location = new Point(10, 298);
+            this.lnkWebsite.TabIndex = 1;
             this.lnkWebsite.Text = "http://www.vendor.example";
-            this.lnkWebsite.TextAlign = ContentAlignment.MiddleCenter;
             //
             // btnClose
             //
             this.btnClose.DialogResult = DialogResult.Cancel;
-            this.btnClose.Location = new Point(122, 306);
+            this.btnClose.Location = new Point(122, 322);
             this.btnClose.Size = new Size(75, 23);
+            this.btnClose.TabIndex = 0;
             this.btnClose.Text = "Close";
             this.btnClose.UseVisualStyleBackColor = true;
             //
@@ -106,7 +108,7 @@ namespace WinUI
             //
             this.AcceptButton = this.btnClose;
             this.CancelButton = this.btnClose;
-            this.ClientSize = new Size(320, 339);
+            this.ClientSize = new Size(320, 355);
             this.Controls.Add(this.ptbLogo);
             this.Controls.Add(this.lblProgram);
             this.Controls.Add(this.lblVersion);
