@@ -21,6 +21,8 @@ namespace WinUI
 
         #region Public Properties
 
+        private bool _AutoProgress = true;
+
         /// <summary>
         /// Starts true with a still bar, so Progress writes are ignored until AutoProgress is set
         /// to false.
@@ -91,8 +93,6 @@ namespace WinUI
         #endregion
 
         #region Events
-
-        private bool _AutoProgress = true;
 
         public event EventHandler<EventArgs> Cancel;
 
