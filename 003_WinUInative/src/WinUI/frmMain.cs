@@ -109,7 +109,7 @@ namespace WinUI
 
         string _NewLine = "\r";
 
-        string _SoftwareUpdateServer = "https://updates.example/wp-content/uploads/Software/TorsaNexinal/SoftwareUpdate/";
+        string _SoftwareUpdateServer = System.Configuration.ConfigurationManager.AppSettings["SoftwareUpdateServer"] ?? "https://updates.example/wp-content/uploads/Software/TorsaNexinal/SoftwareUpdate/";
 
         SerialCommunication.BaudRates _DownloadBaudRate = SerialCommunication.BaudRates.n115200;
         SerialCommunication.BaudRates _UploadBaudRate = SerialCommunication.BaudRates.n038400;

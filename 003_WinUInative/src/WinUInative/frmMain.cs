@@ -88,7 +88,7 @@ namespace WinUInative
         private System.ComponentModel.BackgroundWorker bgwXmodemSend;
 
         private string _NewLine = "\r";
-        private string _SoftwareUpdateServer = "http://updates.example:8082/external/update/terminal/";
+        private string _SoftwareUpdateServer = System.Configuration.ConfigurationManager.AppSettings["SoftwareUpdateServer"] ?? "http://updates.example:8082/external/update/terminal/";
         private string _RemoteServer = "remote.example:9992";
         private SerialCommunication.BaudRates _DownloadBaudRate = SerialCommunication.BaudRates.n115200;
 
