@@ -1,7 +1,8 @@
 #!/bin/bash
 # Starts one of the two programs as a user would, against the stand-ins it needs: the instrument
 # (stubs/device, its COM1 in the folder the program runs in) and the remote-access relay hub
-# (stubs/relay, on 127.0.0.1:8092 unless one runs there already). Stops them when the program exits.
+# (stubs/relay, on 127.0.0.1:8092) and the update server (stubs/updates, on 127.0.0.1:8090, offering
+# version 1.0.1.0), each unless one runs there already. Stops them when the program exits.
 #   stubs/start.sh winui [install|pro]   WinUI (TorsaNex.exe) under Mono; under Xvfb when there is no display
 #   stubs/start.sh eto [install]         the Eto program (MainClass) on the stand-in Eto platform
 set -e
@@ -15,7 +16,11 @@ if ! (exec 3<>/dev/tcp/127.0.0.1/8092) 2>/dev/null; then
     dotnet "$TOP/stubs/relay/bin/Debug/net10.0/Relay.dll" 8092 >"$DIR/relay.log" 2>&1 &
     RELAY=$!
 fi
-trap 'bash "$TOP/stubs/device/device.sh" stop "$DIR"; [ -z "$RELAY" ] || kill $RELAY' EXIT
+if ! (exec 3<>/dev/tcp/127.0.0.1/8090) 2>/dev/null; then
+    bash "$TOP/stubs/updates/updates.sh" make "$DIR/updates" 1.0.1.0
+    bash "$TOP/stubs/updates/updates.sh" start "$DIR/updates" 8090
+fi
+trap 'bash "$TOP/stubs/device/device.sh" stop "$DIR"; bash "$TOP/stubs/updates/updates.sh" stop "$DIR/updates"; [ -z "$RELAY" ] || kill $RELAY' EXIT
 cd "$DIR"
 case "$PROGRAM" in
 winui)
