@@ -1,0 +1,265 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using Eto.Drawing;
+using Eto.Forms;
+using WinUInative;
+using Xunit;
+
+namespace WinUInative.Tests
+{
+    /// <summary>
+    /// The jobs of the Eto program (issue 14), each through frmMain's own Commands and controls on the
+    /// stand-in Mac platform; the instrument jobs against the instrument stand-in (stubs/device), with
+    /// the program run in the device's folder so that its default port "COM1" is the device.
+    /// </summary>
+    [Collection("Eto")]
+    public class FrmMainJobsTests : IDisposable
+    {
+        private const string PROMPT = "Selection  [ ] ? ";
+
+        private readonly EtoPlatformFixture _Eto;
+        private readonly string _Folder = Directory.GetCurrentDirectory();
+        private readonly List<frmMain> _Forms = new List<frmMain>();
+        private DeviceStandIn _Device;
+
+        public FrmMainJobsTests(EtoPlatformFixture eto)
+        {
+            _Eto = eto;
+        }
+
+        public void Dispose()
+        {
+            foreach (frmMain _Form in _Forms)
+            {
+                _Eto.Run(() => _Form.Close());
+            }
+            Directory.SetCurrentDirectory(_Folder);
+            _Device?.Dispose();
+            // The next start gets the defaults again.
+            File.Delete(SettingsPath);
+        }
+
+        #region Helpers
+
+        private static string SettingsPath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "TorsaNex", "Settings.xml");
+
+        private frmMain Start()
+        {
+            frmMain _Form = _Eto.StartMain();
+            _Forms.Add(_Form);
+            return _Form;
+        }
+
+        /// <summary>Starts the instrument stand-in and the program in its folder; waits for the status bar the first CR fills.</summary>
+        private frmMain StartWithDevice(params string[] options)
+        {
+            _Device = new DeviceStandIn(options);
+            Directory.SetCurrentDirectory(_Device.Folder);
+            frmMain _Form = Start();
+            _Eto.WaitFor(() => Field<Label>(_Form, "lblStatus_SerialNumber").Text, _T => _T == Option(options, "--serial", "SN12345"));
+            return _Form;
+        }
+
+        private static string Option(string[] options, string name, string value)
+        {
+            int _Index = Array.IndexOf(options, name);
+            return _Index < 0 ? value : options[_Index + 1];
+        }
+
+        private static T Field<T>(object owner, string name)
+        {
+            return EtoPlatformFixture.Field<T>(owner, name);
+        }
+
+        private static TerminalControl Terminal(frmMain form)
+        {
+            return Field<TerminalControl>(form, "txtTerminal");
+        }
+
+        /// <summary>Runs a Command of the form; modal ones are queued (the test then drives their dialog).</summary>
+        private void Execute(frmMain form, string command, bool modal = false)
+        {
+            Command _Command = Field<Command>(form, command);
+            if (modal)
+            {
+                _Eto.Post(() => _Command.Execute());
+            }
+            else
+            {
+                _Eto.Run(() => _Command.Execute());
+            }
+        }
+
+        /// <summary>Waits until the terminal's text passes <paramref name="until"/>.</summary>
+        private string WaitForText(frmMain form, Func<string, bool> until, int seconds = 30)
+        {
+            return _Eto.WaitFor(() => Terminal(form).Text, until, TimeSpan.FromSeconds(seconds));
+        }
+
+        /// <summary>Types text into the terminal key by key, then Enter.</summary>
+        private void Type(frmMain form, string text)
+        {
+            _Eto.Run(() =>
+            {
+                foreach (char _Char in text)
+                {
+                    Keys _Key = _Char == ' ' ? Keys.Space : _Char == '.' ? Keys.Period : char.IsDigit(_Char) ? Keys.D0 + (_Char - '0') : (Keys)Enum.Parse(typeof(Keys), _Char.ToString(), true);
+                    Eto.Mac.Platform.TypeKey(Terminal(form), _Key, _Char);
+                }
+                Eto.Mac.Platform.TypeKey(Terminal(form), Keys.Enter, '\r');
+            });
+        }
+
+        private static string[] Shown(EtoPlatformFixture eto)
+        {
+            return eto.TakeShown();
+        }
+
+        #endregion
+
+        [Fact]
+        public void Settings_SavedThroughTheDialog_AreBackAtTheNextStart()
+        {
+            frmMain _Form = Start();
+            _Eto.WaitFor(() => Field<Label>(_Form, "lblStatus_BaudRate").Text, _T => _T == "9600");
+
+            Execute(_Form, "cmdSettings", true);
+            frmTerminalControlSettings _Dialog = _Eto.WaitForWindow<frmTerminalControlSettings>();
+            _Eto.Run(() =>
+            {
+                Field<DropDown>(_Dialog, "cboBaudRate").SelectedKey = "19200";
+                Field<DropDown>(_Dialog, "cboFontSize").SelectedKey = "16";
+                Field<CheckBox>(_Dialog, "chkWrap").Checked = false;
+                Field<Button>(_Dialog, "btnSave").PerformClick();
+            });
+            _Eto.WaitFor(() => Field<Label>(_Form, "lblStatus_BaudRate").Text, _T => _T == "19200");
+            _Eto.Run(() => { _Form.Location = new Point(120, 80); _Form.Size = new Size(1100, 760); _Form.Close(); });
+
+            frmMain _Next = Start();
+            _Eto.WaitFor(() => Field<Label>(_Next, "lblStatus_BaudRate").Text, _T => _T == "19200");
+            Assert.Equal(16f, _Eto.Run(() => Terminal(_Next).Font.Size));
+            Assert.False(_Eto.Run(() => Terminal(_Next).Wrap));
+            Assert.Equal(new Rectangle(120, 80, 1100, 760), _Eto.Run(() => new Rectangle(_Next.Location, _Next.Size)));
+        }
+
+        [Fact]
+        public void Terminal_TypedKeysReachTheInstrument_StatusBarAndAboutReadItsMainMenu()
+        {
+            frmMain _Form = StartWithDevice("--config", "CTD7", "--serial", "SN777");
+
+            // The first CR (250 ms after the start) brought the main menu; the status bar reads it.
+            Assert.EndsWith(PROMPT, _Eto.Run(() => Terminal(_Form).Text));
+            Assert.Equal("CTD7", _Eto.Run(() => Field<Label>(_Form, "lblStatus_Configuration").Text));
+            DateTime _Shown = DateTime.ParseExact(_Eto.Run(() => Field<Label>(_Form, "lblStatus_Date").Text + " " + Field<Label>(_Form, "lblStatus_Time").Text), "MMM/d/yyyy HH:mm:ss", null);
+            Assert.InRange(_Shown, DateTime.Now.AddSeconds(-10), DateTime.Now.AddSeconds(10));
+            string _Time = _Eto.Run(() => Field<Label>(_Form, "lblStatus_Time").Text);
+            _Eto.WaitFor(() => Field<Label>(_Form, "lblStatus_Time").Text, _T => _T != _Time);
+
+            // Keys typed go to the instrument, its echo and answer show; Ctrl+C is sent as such.
+            Type(_Form, "q");
+            WaitForText(_Form, _T => _T.EndsWith("q\nPassword: "));
+            _Eto.Run(() => Eto.Mac.Platform.TypeKey(Terminal(_Form), Keys.Control | Keys.C, 'c'));
+            WaitForText(_Form, _T => _T.Contains("Password: ^C\n") && _T.EndsWith(PROMPT));
+
+            Shown(_Eto);
+            _Eto.Run(() => EtoPlatformFixture.MenuItem(_Form, "About").PerformClick());
+            Assert.Contains(Shown(_Eto), _S => _S.StartsWith("About: ") && _S.Contains("Instrument Config: CTD7\r\nInstrument S/N: SN777"));
+        }
+
+        [Fact]
+        public void WakeUp_WakesTheSleepingInstrumentToItsMainMenu()
+        {
+            frmMain _Form = StartWithDevice();
+            Type(_Form, "4");
+            WaitForText(_Form, _T => _T.EndsWith("Suspended ... "));
+
+            Execute(_Form, "cmdWakeup");
+            WaitForText(_Form, _T => _T.Substring(_T.LastIndexOf("Suspended")).Contains("Main Menu") && _T.EndsWith(PROMPT));
+        }
+
+        [Fact]
+        public void CopyClearPasteAndPasteDate_GoThroughTheClipboardAndToTheInstrument()
+        {
+            frmMain _Form = StartWithDevice();
+            string _Text = _Eto.Run(() => Terminal(_Form).Text);
+
+            // Copy without a selection takes the whole terminal; Clear empties it.
+            Execute(_Form, "cmdCopy");
+            Assert.Equal(_Text, _Eto.Run(() => Clipboard.Instance.Text));
+            Execute(_Form, "cmdClear");
+            Assert.Equal(string.Empty, _Eto.Run(() => Terminal(_Form).Text));
+
+            // Paste sends the clipboard to the instrument (no CR): its echo shows.
+            _Eto.Run(() => Clipboard.Instance.Text = "xyz");
+            Execute(_Form, "cmdPaste");
+            WaitForText(_Form, _T => _T == "xyz");
+
+            // Paste Date opens the date and time window; Paste and Close sends its date with a CR.
+            Execute(_Form, "cmdPasteDate");
+            frmDateTime _DateTime = _Eto.WaitForWindow<frmDateTime>();
+            _Eto.WaitFor(() => Field<TextBox>(Field<TimePicker>(_DateTime, "tmpTime"), "txtHeader").Text, _T => _T.Length == 8);
+            _Eto.Run(() => Field<Button>(_DateTime, "btnPasteAndClose").PerformClick());
+            string _Sent = WaitForText(_Form, _T => _T.EndsWith(PROMPT));
+            Assert.Matches(@"^xyz" + DateTime.Now.ToString("MM/dd/yyyy") + @" \d\d:\d\d:\d\d\n", _Sent);
+            Assert.DoesNotContain(_DateTime, _Eto.Run(() => Application.Instance.Windows.ToArray()));
+        }
+
+        [Fact]
+        public void Capture_AppendsToAnExistingFileOrOverwritesIt()
+        {
+            frmMain _Form = StartWithDevice();
+            string _Capture = Path.Combine(_Device.Folder, "capture.txt");
+            File.WriteAllText(_Capture, "earlier\n");
+
+            // Append (the preselected choice) to the file the open dialog gives; an Enter brings the menu.
+            StartCapture(_Form, _Capture, 0);
+            Assert.Equal("Capture ON", _Eto.Run(() => Field<Label>(_Form, "lblStatus_Capture").Text));
+            Type(_Form, string.Empty);
+            WaitForText(_Form, _T => _T.Split("Main Menu").Length == 3 && _T.EndsWith(PROMPT));
+            Execute(_Form, "cmdEndCapture");
+            Assert.Equal("Capture OFF", _Eto.Run(() => Field<Label>(_Form, "lblStatus_Capture").Text));
+            string _Appended = File.ReadAllText(_Capture);
+            Assert.StartsWith("earlier\n\nRentaTor Research Laboratories", _Appended);
+            Assert.EndsWith(PROMPT, _Appended);
+
+            // A new file (the save dialog) in the same place replaces it.
+            StartCapture(_Form, _Capture, 1);
+            Type(_Form, "q");
+            WaitForText(_Form, _T => _T.EndsWith("Password: "));
+            Execute(_Form, "cmdEndCapture");
+            Assert.Equal("q\nPassword: ", File.ReadAllText(_Capture));
+        }
+
+        /// <summary>Start Capture: picks choice <paramref name="choice"/> in its dialog, the file dialog answers <paramref name="file"/>.</summary>
+        private void StartCapture(frmMain form, string file, int choice)
+        {
+            Eto.Mac.Platform.Answers.Enqueue(file);
+            Execute(form, "cmdStartCapture", true);
+            frmChoices _Choices = _Eto.WaitForWindow<frmChoices>();
+            _Eto.Run(() =>
+            {
+                ((RadioButton)Field<StackLayout>(_Choices, "pnlChoices").Items[choice].Control).Checked = true;
+                Field<Button>(_Choices, "btnOK").PerformClick();
+            });
+            _Eto.WaitFor(() => Field<Label>(form, "lblStatus_Capture").Text, _T => _T == "Capture ON");
+        }
+
+        [Fact]
+        public void Help_OpensTheHelpWindowOnThePageItsServerAnswers()
+        {
+            frmMain _Form = Start();
+            Execute(_Form, "cmdHelp");
+            frmHelp _Help = _Eto.WaitForWindow<frmHelp>();
+            Uri _Url = _Eto.Run(() => Field<WebView>(_Help, "wbvHelp").Url);
+            Assert.Equal("http://localhost:" + _Url.Port + "/TorsaNex.html", _Url.ToString());
+            using (HttpClient _Client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) })
+            {
+                Assert.Contains("TorsaNex", _Client.GetStringAsync(_Url).Result);
+            }
+            _Eto.Run(() => _Help.Close());
+        }
+    }
+}
