@@ -311,7 +311,8 @@ namespace Device
             if (Send && !File.Exists(FileName))
                 return "\r\nNo file " + FileName + "\r\n" + (_State == States.Pico ? PICO : "Selection  [ ] ? ");
 
-            _Transfer = new string[] { Send ? "sx -k -b" : "rx -c -b", FileName };
+            // rx run on the pty itself flushes the tty on exit and loses its last ACK: it goes through a pipe.
+            _Transfer = new string[] { Send ? "sx -k -b \"$1\" < \"$0\" > \"$0\"" : "socat FILE:\"$0\",raw,echo=0 EXEC:\"rx -c -b $1\"", FileName };
             return Send
                 ? "\r\nSending " + FileName + " (" + new FileInfo(FileName).Length + " bytes) by X-Modem: start the X-Modem receive.\r\n"
                 : "\r\nReady to receive " + FileName + " by X-Modem: start the X-Modem send.\r\n";
@@ -324,7 +325,7 @@ namespace Device
         {
             ProcessStartInfo _Start = new ProcessStartInfo("/bin/sh") { UseShellExecute = false };
             _Start.ArgumentList.Add("-c");
-            _Start.ArgumentList.Add("exec " + _Transfer[0] + " \"$1\" < \"$0\" > \"$0\"");
+            _Start.ArgumentList.Add("exec " + _Transfer[0]);
             _Start.ArgumentList.Add(_PtyPath);
             _Start.ArgumentList.Add(_Transfer[1]);
             using (Process _Process = Process.Start(_Start))
