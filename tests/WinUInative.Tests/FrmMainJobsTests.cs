@@ -261,5 +261,67 @@ namespace WinUInative.Tests
             }
             _Eto.Run(() => _Help.Close());
         }
+
+        [Fact]
+        public void FirmwareUpdate_WithPasswordAndThePreselectedSpeed_LoadsTheProgram()
+        {
+            frmMain _Form = StartWithDevice("--config", "CTD7", "--password", "secret");
+            // A PicoDOS program (not an app): 28-byte big-endian header, 1500 text and 100 data bytes.
+            byte[] _Code = Enumerable.Range(0, 1600).Select(_I => (byte)(_I * 7)).ToArray();
+            byte[] _Header = new byte[28];
+            _Header[1] = 0x07;
+            _Header[4] = 0x05; _Header[5] = 0xDC;
+            _Header[9] = 0x64;
+            string _Program = Path.Combine(_Device.Folder, "prog.run");
+            File.WriteAllBytes(_Program, _Header.Concat(_Code).ToArray());
+
+            Eto.Mac.Platform.Answers.Enqueue(_Program);
+            Execute(_Form, "cmdFirmwareUpdate", true);
+            frmPassword _Password = _Eto.WaitForWindow<frmPassword>();
+            _Eto.Run(() =>
+            {
+                Field<PasswordBox>(_Password, "txtPassword").Text = "secret";
+                Field<Button>(_Password, "btnOK").PerformClick();
+            });
+
+            // The upload speed opens on 115200 and OK gives it.
+            frmChoices _Speed = _Eto.WaitForWindow<frmChoices>();
+            ComboBox _Speeds = _Eto.Run(() => (ComboBox)Field<StackLayout>(_Speed, "pnlChoices").Items[0].Control);
+            Assert.Equal("115200", _Eto.Run(() => ((ListItem)_Speeds.SelectedValue).Text));
+            Shown(_Eto);
+            _Eto.Run(() => Field<Button>(_Speed, "btnOK").PerformClick());
+
+            _Eto.WaitFor(() => Shown(_Eto), _S => _S.Contains("Firmware Update: Update complete."), TimeSpan.FromSeconds(60));
+            Assert.Equal(_Code, File.ReadAllBytes(Path.Combine(_Device.Folder, "load.bin")));
+            Assert.Contains("LOAD at 115200 baud", File.ReadAllText(Path.Combine(_Device.Folder, "device.log")));
+        }
+
+        [Fact]
+        public void XModem_SendsAndReceivesAFileThroughTheInstrument()
+        {
+            frmMain _Form = StartWithDevice();
+            byte[] _Data = Enumerable.Range(0, 3000).Select(_I => (byte)(_I * 13)).ToArray();
+            string _Out = Path.Combine(_Device.Folder, "out.bin"), _In = Path.Combine(_Device.Folder, "in.bin");
+            File.WriteAllBytes(_Out, _Data);
+
+            // The instrument receives up.bin (started from the terminal), then the program sends.
+            Type(_Form, "xrecv up.bin");
+            WaitForText(_Form, _T => _T.Contains("start the X-Modem send."));
+            Eto.Mac.Platform.Answers.Enqueue(_Out);
+            Execute(_Form, "cmdXmodemSend", true);
+            _Eto.WaitForWindow<frmAsync>();
+            _Eto.WaitFor(() => Application.Instance.Windows.OfType<frmAsync>().Any(), _Open => !_Open, TimeSpan.FromSeconds(60));
+            Assert.Equal(_Data, File.ReadAllBytes(Path.Combine(_Device.Folder, "up.bin")).Take(_Data.Length));
+
+            // The instrument sends it back (xsend), the program receives it into the file the save dialog gives.
+            Type(_Form, "xsend up.bin");
+            WaitForText(_Form, _T => _T.Contains("start the X-Modem receive."));
+            Eto.Mac.Platform.Answers.Enqueue(_In);
+            Execute(_Form, "cmdXmodemReceive", true);
+            _Eto.WaitForWindow<frmAsync>();
+            _Eto.WaitFor(() => Application.Instance.Windows.OfType<frmAsync>().Any(), _Open => !_Open, TimeSpan.FromSeconds(60));
+            Assert.Equal(_Data, File.ReadAllBytes(_In));
+            Assert.Empty(Shown(_Eto).Where(_S => _S.Contains("Xmodem")));
+        }
     }
 }
