@@ -46,19 +46,30 @@ namespace WinUInative.Tests
 
         private static string SettingsPath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "TorsaNex", "Settings.xml");
 
-        private frmMain Start()
+        /// <summary>Starts the program's main window; <paramref name="remoteServer"/> stands for the RemoteServer setting.</summary>
+        private frmMain Start(string remoteServer = null)
         {
-            frmMain _Form = _Eto.StartMain();
+            frmMain _Form = _Eto.Run(() => new frmMain(new string[0]));
+            if (remoteServer != null)
+            {
+                typeof(frmMain).GetField("_RemoteServer", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(_Form, remoteServer);
+            }
             _Forms.Add(_Form);
+            _Eto.Post(() => _Form.Show());
             return _Form;
         }
 
         /// <summary>Starts the instrument stand-in and the program in its folder; waits for the status bar the first CR fills.</summary>
         private frmMain StartWithDevice(params string[] options)
         {
+            return StartWithDevice(null, options);
+        }
+
+        private frmMain StartWithDevice(string remoteServer, string[] options)
+        {
             _Device = new DeviceStandIn(options);
             Directory.SetCurrentDirectory(_Device.Folder);
-            frmMain _Form = Start();
+            frmMain _Form = Start(remoteServer);
             _Eto.WaitFor(() => Field<Label>(_Form, "lblStatus_SerialNumber").Text, _T => _T == Option(options, "--serial", "SN12345"));
             return _Form;
         }
@@ -100,7 +111,7 @@ namespace WinUInative.Tests
         }
 
         /// <summary>Types text into the terminal key by key, then Enter.</summary>
-        private void Type(frmMain form, string text)
+        private void Type(frmMain form, string text, bool enter = true)
         {
             _Eto.Run(() =>
             {
@@ -109,7 +120,10 @@ namespace WinUInative.Tests
                     Keys _Key = _Char == ' ' ? Keys.Space : _Char == '.' ? Keys.Period : char.IsDigit(_Char) ? Keys.D0 + (_Char - '0') : (Keys)Enum.Parse(typeof(Keys), _Char.ToString(), true);
                     Eto.Mac.Platform.TypeKey(Terminal(form), _Key, _Char);
                 }
-                Eto.Mac.Platform.TypeKey(Terminal(form), Keys.Enter, '\r');
+                if (enter)
+                {
+                    Eto.Mac.Platform.TypeKey(Terminal(form), Keys.Enter, '\r');
+                }
             });
         }
 
@@ -322,6 +336,62 @@ namespace WinUInative.Tests
             _Eto.WaitFor(() => Application.Instance.Windows.OfType<frmAsync>().Any(), _Open => !_Open, TimeSpan.FromSeconds(60));
             Assert.Equal(_Data, File.ReadAllBytes(_In));
             Assert.Empty(Shown(_Eto).Where(_S => _S.Contains("Xmodem")));
+        }
+
+        [Fact]
+        public void RemoteAccess_ClientJoinsTheHostByItsId_SeesItsOutputAndTypes()
+        {
+            using (RelayFixture _Relay = new RelayFixture())
+            {
+                string _Server = "127.0.0.1:" + _Relay.Port;
+                frmMain _Client = Start(_Server);
+                // Its port tried (at the start and with the first CR) before the instrument's folder becomes the current one.
+                _Eto.WaitFor(() => Field<Label>(_Client, "lblStatus_COMport").Text, _T => _T == "COM1");
+                frmMain _Host = StartWithDevice(_Server, new string[0]);
+
+                // The host starts hosting and shows its id; the client joins by that id.
+                string _Id = Remote(_Host, "btnConnectHost", _W => Field<Label>(_W, "lblHostId").Text != "000-000-000");
+                Remote(_Client, "btnConnectClient", _W => ToolBarText(_Client) == "Client.", _Id);
+                _Eto.WaitFor(() => ToolBarText(_Host), _T => _T == "Host. 1 Client.");
+                _Eto.WaitFor(() => Field<Label>(_Client, "lblStatus_COMport").Text, _T => _T == "Remote");
+
+                // A key the client types goes through the host to the instrument; both see its echo.
+                Type(_Client, "q", false);
+                WaitForText(_Host, _T => _T.EndsWith(PROMPT + "q"));
+                WaitForText(_Client, _T => _T == "q");
+
+                // The client leaves. (RemoteHandler keeps one hub connection per process, so the host's
+                // Stop Host cannot be tried in the same process after the client's.)
+                Remote(_Client, "btnConnectClient", _W => ToolBarText(_Client) == string.Empty);
+                _Eto.WaitFor(() => ToolBarText(_Host), _T => _T == "Host. No Client.");
+            }
+        }
+
+        private static string ToolBarText(frmMain form)
+        {
+            return Field<Command>(form, "cmdRemoteAccess").ToolBarText;
+        }
+
+        /// <summary>Clicks <paramref name="button"/> in the form's remote access window until <paramref name="done"/>, closes it and gives the host id it showed.</summary>
+        private string Remote(frmMain form, string button, Func<frmRemote, bool> done, string hostId = null)
+        {
+            Execute(form, "cmdRemoteAccess", true);
+            frmRemote _Window = _Eto.WaitFor(() => Application.Instance.Windows.OfType<frmRemote>().LastOrDefault(_W => _W.Owner == form), _W => _W != null);
+            _Eto.Run(() =>
+            {
+                if (hostId != null)
+                {
+                    Field<MaskedTextBox>(_Window, "txtRemoteHostId").Text = hostId;
+                }
+                Field<Button>(_Window, button).PerformClick();
+            });
+            _Eto.WaitFor(() => done(_Window), _D => _D);
+            return _Eto.Run(() =>
+            {
+                string _Id = Field<Label>(_Window, "lblHostId").Text;
+                Field<Button>(_Window, "btnOk").PerformClick();
+                return _Id;
+            });
         }
     }
 }
