@@ -131,10 +131,6 @@ namespace Eto.Mac
             {
                 return null;
             }
-            if (type.IsValueType)
-            {
-                return Activator.CreateInstance(type);
-            }
             if (name == "TextColor")
             {
                 return SystemColors.ControlText;
@@ -142,6 +138,10 @@ namespace Eto.Mac
             if (name == "BackgroundColor")
             {
                 return this is TextHandler ? SystemColors.ControlBackground : Colors.Transparent;
+            }
+            if (type.IsValueType)
+            {
+                return Activator.CreateInstance(type);
             }
             if (type == typeof(Font))
             {
