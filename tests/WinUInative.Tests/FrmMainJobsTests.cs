@@ -142,8 +142,10 @@ namespace WinUInative.Tests
 
             Execute(_Form, "cmdSettings", true);
             frmTerminalControlSettings _Dialog = _Eto.WaitForWindow<frmTerminalControlSettings>();
+            Eto.Mac.Platform.Answers.Enqueue(Colors.Red);
             _Eto.Run(() =>
             {
+                Field<Button>(_Dialog, "btnTextColor").PerformClick();
                 Field<DropDown>(_Dialog, "cboBaudRate").SelectedKey = "19200";
                 Field<DropDown>(_Dialog, "cboFontSize").SelectedKey = "16";
                 Field<CheckBox>(_Dialog, "chkWrap").Checked = false;
@@ -156,6 +158,7 @@ namespace WinUInative.Tests
             _Eto.WaitFor(() => Field<Label>(_Next, "lblStatus_BaudRate").Text, _T => _T == "19200");
             Assert.Equal(16f, _Eto.Run(() => Terminal(_Next).Font.Size));
             Assert.False(_Eto.Run(() => Terminal(_Next).Wrap));
+            Assert.Equal(Colors.Red, _Eto.Run(() => Terminal(_Next).TextColor));
             Assert.Equal(new Rectangle(120, 80, 1100, 760), _Eto.Run(() => new Rectangle(_Next.Location, _Next.Size)));
         }
 
