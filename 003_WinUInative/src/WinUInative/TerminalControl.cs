@@ -955,7 +955,7 @@ namespace WinUInative
         #region Communication
         public async void SendCommand(string Character, bool AppendLineFeed = false)
         {
-            if (!string.IsNullOrEmpty(Character))
+            if (!string.IsNullOrEmpty(Character) || AppendLineFeed)
             {
                 if (Remote.ConnectionStatus == RemoteHandler.ConnectionTypes.Client)
                 {
