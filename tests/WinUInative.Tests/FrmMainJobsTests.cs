@@ -127,11 +127,6 @@ namespace WinUInative.Tests
             });
         }
 
-        private static string[] Shown(EtoPlatformFixture eto)
-        {
-            return eto.TakeShown();
-        }
-
         #endregion
 
         [Fact]
@@ -181,9 +176,9 @@ namespace WinUInative.Tests
             _Eto.Run(() => Eto.Mac.Platform.TypeKey(Terminal(_Form), Keys.Control | Keys.C, 'c'));
             WaitForText(_Form, _T => _T.Contains("Password: ^C\n") && _T.EndsWith(PROMPT));
 
-            Shown(_Eto);
+            _Eto.TakeShown();
             _Eto.Run(() => EtoPlatformFixture.MenuItem(_Form, "About").PerformClick());
-            Assert.Contains(Shown(_Eto), _S => _S.StartsWith("About: ") && _S.Contains("Instrument Config: CTD7\r\nInstrument S/N: SN777"));
+            Assert.Contains(_Eto.TakeShown(), _S => _S.StartsWith("About: ") && _S.Contains("Instrument Config: CTD7\r\nInstrument S/N: SN777"));
         }
 
         [Fact]
@@ -305,10 +300,10 @@ namespace WinUInative.Tests
             frmChoices _Speed = _Eto.WaitForWindow<frmChoices>();
             ComboBox _Speeds = _Eto.Run(() => (ComboBox)Field<StackLayout>(_Speed, "pnlChoices").Items[0].Control);
             Assert.Equal("115200", _Eto.Run(() => ((ListItem)_Speeds.SelectedValue).Text));
-            Shown(_Eto);
+            _Eto.TakeShown();
             _Eto.Run(() => Field<Button>(_Speed, "btnOK").PerformClick());
 
-            _Eto.WaitFor(() => Shown(_Eto), _S => _S.Contains("Firmware Update: Update complete."), TimeSpan.FromSeconds(60));
+            _Eto.WaitFor(() => _Eto.TakeShown(), _S => _S.Contains("Firmware Update: Update complete."), TimeSpan.FromSeconds(60));
             Assert.Equal(_Code, File.ReadAllBytes(Path.Combine(_Device.Folder, "load.bin")));
             Assert.Contains("LOAD at 115200 baud", File.ReadAllText(Path.Combine(_Device.Folder, "device.log")));
         }
@@ -335,10 +330,10 @@ namespace WinUInative.Tests
             WaitForText(_Form, _T => _T.Contains("start the X-Modem receive."));
             Eto.Mac.Platform.Answers.Enqueue(_In);
             Execute(_Form, "cmdXmodemReceive", true);
-            _Eto.WaitForWindow<frmAsync>();
-            _Eto.WaitFor(() => Application.Instance.Windows.OfType<frmAsync>().Any(), _Open => !_Open, TimeSpan.FromSeconds(60));
+            // Done, the program sends a CR: the instrument's menu follows.
+            WaitForText(_Form, _T => _T.Substring(_T.LastIndexOf("start the X-Modem receive.")).EndsWith(PROMPT), 60);
             Assert.Equal(_Data, File.ReadAllBytes(_In));
-            Assert.Empty(Shown(_Eto).Where(_S => _S.Contains("Xmodem")));
+            Assert.Empty(_Eto.TakeShown().Where(_S => _S.Contains("Xmodem")));
         }
 
         [Fact]
