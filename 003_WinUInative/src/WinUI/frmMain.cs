@@ -421,7 +421,7 @@ namespace WinUI
 
             Connect(_ShowSettings, _IsAfterInstall);
 
-            bool _IsPro = args.Select(_S => _S.ToLower()).Contains("pro");
+            _IsPro = args.Select(_S => _S.ToLower()).Contains("pro");
             ToggleProMode(_IsPro);
 
             // Attach Capture error event for the terminal.
