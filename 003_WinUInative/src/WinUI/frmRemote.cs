@@ -207,7 +207,7 @@ namespace WinUI
             this.MinimizeBox = false;
             this.ShowInTaskbar = false;
             this.ShowIcon = false;
-            this.StartPosition = FormStartPosition.CenterParent;
+            this.StartPosition = FormStartPosition.CenterScreen;
             this.Text = "Remote Access";
         }
 
