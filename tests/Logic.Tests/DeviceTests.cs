@@ -48,17 +48,19 @@ namespace Logic.Tests
             }
         }
 
-        [Fact]
-        public void UploadProgram_CF2_LoadsTheProgram()
+        [Theory]
+        [InlineData(1500)]
+        [InlineData(940)] // the last block (16 bytes) is shorter than the header
+        public void UploadProgram_CF2_LoadsTheProgram(int _TextBytes)
         {
             using (DeviceStandIn _Device = new DeviceStandIn("--password", "secret"))
             using (SerialCommunication _Serial = Open(_Device))
             {
-                // A PicoDOS program (not an app): 28-byte big-endian header, 1500 text and 100 data bytes.
-                byte[] _Code = Enumerable.Range(0, 1600).Select(_I => (byte)(_I * 7)).ToArray();
+                // A PicoDOS program (not an app): 28-byte big-endian header, text and 100 data bytes.
+                byte[] _Code = Enumerable.Range(0, _TextBytes + 100).Select(_I => (byte)(_I * 7)).ToArray();
                 byte[] _Header = new byte[28];
                 _Header[1] = 0x07;
-                _Header[4] = 0x05; _Header[5] = 0xDC;
+                _Header[4] = (byte)(_TextBytes >> 8); _Header[5] = (byte)_TextBytes;
                 _Header[9] = 0x64;
                 string _Path = Path.Combine(_Device.Folder, "prog.run");
                 File.WriteAllBytes(_Path, _Header.Concat(_Code).ToArray());

@@ -940,7 +940,7 @@ namespace Logic
                 }
 
                 //Avoid requesting data outside the stream
-                if (DataStartByte + (BlockNumber * _Bytes.Length) < this.TotalBytes)
+                if ((BlockNumber * _Bytes.Length) < this.TotalBytes)
                 {
                     _Stream.Seek(DataStartByte + (BlockNumber * _Bytes.Length), SeekOrigin.Begin);
                     for (int i = 0; i < _Bytes.Length; i++)
