@@ -107,7 +107,10 @@ namespace Logic.Tests
 
                 SerialCommunication _Serial = new SerialCommunication("COM1");
                 TerminalControl _Next = NewTerminal(_Serial);
-                _Next.RestoreFormSettings();
+                // As frmMain: centred by default, the stored place restored in Load.
+                _Next.FindForm().StartPosition = FormStartPosition.CenterScreen;
+                _Next.FindForm().Load += (_s, _e) => _Next.RestoreFormSettings();
+                _Next.FindForm().Show();
 
                 Assert.Equal(new object[] { "COM7", SerialCommunication.BaudRates.n057600, Parity.Even, SerialCommunication.DataBits.n7, StopBits.Two },
                              new object[] { _Serial.iPortName, _Serial.iBaudRate, _Serial.iParity, _Serial.iDataBits, _Serial.iStopBits });
@@ -116,6 +119,7 @@ namespace Logic.Tests
                 Form _NextForm = _Next.FindForm();
                 Assert.Equal(new object[] { new Point(20, 30), new Size(300, 200), new Size(32, 32) },
                              new object[] { _NextForm.Location, _NextForm.Size, _NextForm.Controls.OfType<CustomToolStrip>().Single().ImageScalingSize });
+                _NextForm.Close();
             });
         }
 

@@ -450,6 +450,8 @@ namespace Logic
                     if ((_XInRange & _YInRange) && Result.Form.Location.X != 0 && Result.Form.Location.Y != 0 && Result.Form.Size.Width != 0 && Result.Form.Size.Height != 0)
                     {
                         _MainForm.WindowState = Result.Form.Maximized ? FormWindowState.Maximized : FormWindowState.Normal;
+                        // Mono centres a CenterScreen form after Load, over the stored place.
+                        _MainForm.StartPosition = FormStartPosition.Manual;
                         _MainForm.Location = Result.Form.Location;
                         _MainForm.Size = Result.Form.Size;
                     }
