@@ -121,7 +121,10 @@ namespace Logic
                         }
 
                         /// Apply the visual settings of the form.
+                        // Mono gives a multiline TextBox back its designed height on a font change.
+                        Size _Size = Size;
                         Font = Result.Visual.Font;
+                        Size = _Size;
                         BackColor = Result.Visual.BackColor;
                         ForeColor = Result.Visual.TextColor;
 
