@@ -131,7 +131,7 @@ namespace WinUInative
                 // DataStartByte, not at 0. Any bytes beyond TotalBytes keep the 0xFF fill set
                 // above.
                 int DataAddr = DataStartByte + BlockNumber * Block.Length;
-                if (DataAddr < TotalBytes)
+                if (BlockNumber * Block.Length < TotalBytes)
                 {
                     _Stream.Seek(DataAddr, SeekOrigin.Begin);
                     for (int i = 0; i < Block.Length; i++)
