@@ -1750,7 +1750,7 @@ namespace WinUI
                 btnUpdateFirmware.Enabled = firmwareUpdateToolStripMenuItem.Enabled = State;
 
 
-                if (State)
+                if (!State)
                 {
                     if (_Serial.IsOpen)
                     {
