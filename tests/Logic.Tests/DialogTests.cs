@@ -12,6 +12,7 @@ namespace Logic.Tests
     /// WinUI's dialogs as frmMain and frmScript read them. Each dialog is answered by finding the
     /// open form and working its controls, on a UI thread of the test's own.
     /// </summary>
+    [Collection("WinForms")]
     public class DialogTests
     {
         private static T RunSta<T>(Func<T> _Show)

@@ -15,6 +15,7 @@ namespace Logic.Tests
     /// the host is printed, the status bar shows "Remote", its port is closed while connected); the Host sends
     /// a client's message to the instrument (stubs/device, which logs each line it gets).
     /// </summary>
+    [Collection("WinForms")]
     public class FrmMainRemoteRoleTests
     {
         [Theory]

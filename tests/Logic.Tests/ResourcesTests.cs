@@ -7,6 +7,7 @@ namespace Logic.Tests
     /// <summary>
     /// The main window takes its images from WinUI.Properties.Resources and frmMain.resx; without them InitializeComponent throws.
     /// </summary>
+    [Collection("WinForms")]
     public class ResourcesTests
     {
         [Fact]

@@ -6,6 +6,7 @@ using Xunit;
 
 namespace Logic.Tests
 {
+    [Collection("WinForms")]
     public class ScriptDiffTests
     {
         /// <summary>

@@ -13,6 +13,7 @@ namespace Logic.Tests
     /// Check for Updates (WinUI): the steps of frmMain's bgwSoftwareUpdate (Check, Download, Prepare)
     /// run through the form's own BackgroundWorker against the update server stand-in.
     /// </summary>
+    [Collection("WinForms")]
     public class SoftwareUpdateTests : IClassFixture<UpdateServerFixture>
     {
         private readonly UpdateServerFixture _Server;

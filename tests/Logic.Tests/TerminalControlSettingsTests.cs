@@ -18,6 +18,7 @@ namespace Logic.Tests
     /// Settings.xml is pointed at a folder of its own; the dialog is answered by finding the open
     /// form and working its controls.
     /// </summary>
+    [Collection("WinForms")]
     public class TerminalControlSettingsTests : IDisposable
     {
         private readonly string _Folder = Path.Combine(Path.GetTempPath(), "TerminalControlSettingsTests_" + Guid.NewGuid().ToString("N"));
