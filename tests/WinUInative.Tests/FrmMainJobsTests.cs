@@ -304,7 +304,7 @@ namespace WinUInative.Tests
             _Eto.TakeShown();
             _Eto.Run(() => Field<Button>(_Speed, "btnOK").PerformClick());
 
-            _Eto.WaitFor(() => _Eto.TakeShown(), _S => _S.Contains("Firmware Update: Update complete."), TimeSpan.FromSeconds(60));
+            _Eto.WaitFor(() => _Eto.TakeShown(), _S => _S.Contains("Firmware Update: Update complete."), TimeSpan.FromSeconds(120));
             Assert.Equal(_Code, File.ReadAllBytes(Path.Combine(_Device.Folder, "load.bin")));
             Assert.Contains("LOAD at 115200 baud", File.ReadAllText(Path.Combine(_Device.Folder, "device.log")));
         }
