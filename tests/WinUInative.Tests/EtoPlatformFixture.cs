@@ -86,7 +86,7 @@ namespace WinUInative.Tests
             {
                 if (DateTime.UtcNow > _End)
                 {
-                    throw new TimeoutException("Last value: " + _Value);
+                    throw new TimeoutException("Last value: " + (_Value is System.Collections.Generic.IEnumerable<string> _E ? string.Join("|", _E) : (object)_Value));
                 }
                 Thread.Sleep(100);
                 _Value = Run(probe);

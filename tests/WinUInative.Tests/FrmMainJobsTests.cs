@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Threading;
 using Eto.Drawing;
 using Eto.Forms;
 using WinUInative;
@@ -24,6 +25,7 @@ namespace WinUInative.Tests
         private readonly string _Folder = Directory.GetCurrentDirectory();
         private readonly List<frmMain> _Forms = new List<frmMain>();
         private DeviceStandIn _Device;
+        private DateTime _LastStart;
 
         public FrmMainJobsTests(EtoPlatformFixture eto)
         {
@@ -32,6 +34,13 @@ namespace WinUInative.Tests
 
         public void Dispose()
         {
+            // A form sends its first CR 250 ms after it loads, opening "COM1" in the current folder of
+            // that moment: a form closed sooner would open the next test's instrument there.
+            TimeSpan _Left = _LastStart.AddSeconds(1) - DateTime.UtcNow;
+            if (_Left > TimeSpan.Zero)
+            {
+                Thread.Sleep(_Left);
+            }
             foreach (frmMain _Form in _Forms)
             {
                 _Eto.Run(() => _Form.Close());
@@ -55,6 +64,7 @@ namespace WinUInative.Tests
                 typeof(frmMain).GetField("_RemoteServer", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(_Form, remoteServer);
             }
             _Forms.Add(_Form);
+            _LastStart = DateTime.UtcNow;
             _Eto.Post(() => _Form.Show());
             return _Form;
         }
@@ -304,7 +314,8 @@ namespace WinUInative.Tests
             _Eto.TakeShown();
             _Eto.Run(() => Field<Button>(_Speed, "btnOK").PerformClick());
 
-            _Eto.WaitFor(() => _Eto.TakeShown(), _S => _S.Contains("Firmware Update: Update complete."), TimeSpan.FromSeconds(120));
+            List<string> _Shown = new List<string>();
+            _Eto.WaitFor(() => { _Shown.AddRange(_Eto.TakeShown()); return _Shown; }, _S => _S.Contains("Firmware Update: Update complete."), TimeSpan.FromSeconds(60));
             Assert.Equal(_Code, File.ReadAllBytes(Path.Combine(_Device.Folder, "load.bin")));
             Assert.Contains("LOAD at 115200 baud", File.ReadAllText(Path.Combine(_Device.Folder, "device.log")));
         }
