@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 
@@ -22,10 +21,7 @@ public sealed class RelayFixture : IDisposable
         string _Dll = Directory.GetFiles(Path.Combine(_Dir, "stubs", "relay", "bin"), "Relay.dll", SearchOption.AllDirectories)
             .OrderByDescending(File.GetLastWriteTimeUtc).First();
 
-        TcpListener _Listener = new TcpListener(IPAddress.Loopback, 0);
-        _Listener.Start();
-        Port = ((IPEndPoint)_Listener.LocalEndpoint).Port;
-        _Listener.Stop();
+        Port = WinUInative.Tests.UpdateServerFixture.FreePort();
 
         _Relay = Process.Start(new ProcessStartInfo("dotnet", string.Format("\"{0}\" --urls http://127.0.0.1:{1}", _Dll, Port)) { UseShellExecute = false });
         for (int i = 0; i < 150; i++)
