@@ -349,7 +349,7 @@ namespace WinUInative.Tests
         }
 
         [Fact]
-        public void RemoteAccess_ClientJoinsTheHostByItsId_SeesItsOutputAndTypes()
+        public void RemoteAccess_ClientJoinsTheHostByItsId_SeesItsOutputTypesAndClears()
         {
             using (RelayFixture _Relay = new RelayFixture())
             {
@@ -369,6 +369,10 @@ namespace WinUInative.Tests
                 Type(_Client, "q", false);
                 WaitForText(_Host, _T => _T.EndsWith(PROMPT + "q"));
                 WaitForText(_Client, _T => _T == "q");
+
+                // The client's Clear clears the host's terminal.
+                Execute(_Client, "cmdClear");
+                WaitForText(_Host, _T => _T == string.Empty);
 
                 // The client leaves. (RemoteHandler keeps one hub connection per process, so the host's
                 // Stop Host cannot be tried in the same process after the client's.)

@@ -1233,6 +1233,10 @@ namespace WinUInative
                 {
                     _DeviceHelper.WakeUp_Fast();
                 }
+                else if (e.Message == RemoteHandler.StatusEventArgs.Messages.Clear)
+                {
+                    txtTerminal.Text = string.Empty;
+                }
 
                 ControlHelper.RunCodeWithDelay(2000, () =>
                 {
