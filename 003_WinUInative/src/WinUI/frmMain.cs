@@ -834,6 +834,8 @@ namespace WinUI
                             Thread.Sleep(250);
                             this.Close();
                             Application.Exit();
+                            // Under Mono, Application.Exit ends only the innermost of the update dialogs' modal loops.
+                            Environment.Exit(0);
                         }
                     }
                 }
