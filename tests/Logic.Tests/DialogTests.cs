@@ -17,14 +17,7 @@ namespace Logic.Tests
     {
         private static T RunSta<T>(Func<T> _Show)
         {
-            T _Result = default(T);
-            Exception _Error = null;
-            Thread _Thread = new Thread(() => { try { _Result = _Show(); } catch (Exception _ex) { _Error = _ex; } }) { IsBackground = true };
-            _Thread.SetApartmentState(ApartmentState.STA);
-            _Thread.Start();
-            Assert.True(_Thread.Join(TimeSpan.FromSeconds(60)), "The dialog was not answered");
-            if (_Error != null) throw new Exception("On the UI thread", _Error);
-            return _Result;
+            return StaThread.Run(_Show, 60, "The dialog was not answered");
         }
 
         private static IEnumerable<Control> AllControls(Control _Parent)

@@ -30,44 +30,32 @@ namespace Logic.Tests
         /// </summary>
         private static void WithForm(string _Url, Action<Func<object[], object[]>> _Body)
         {
-            Exception _Error = null;
-            Thread _Thread = new Thread(() =>
+            StaThread.Run(() =>
             {
-                try
+                // Not disposed: its terminal saves its log on Dispose, and this form was never loaded.
+                frmMain _Form = new frmMain(new string[0]);
+                BindingFlags _Private = BindingFlags.NonPublic | BindingFlags.Instance;
+                typeof(frmMain).GetField("_SoftwareUpdateServer", _Private).SetValue(_Form, _Url);
+                typeof(frmMain).GetField("_FrmAsync", _Private).SetValue(_Form, new frmAsync("Software update", string.Empty, false));
+                BackgroundWorker _Worker = (BackgroundWorker)typeof(frmMain).GetField("bgwSoftwareUpdate", _Private).GetValue(_Form);
+                _Worker.RunWorkerCompleted -= (RunWorkerCompletedEventHandler)Delegate.CreateDelegate(typeof(RunWorkerCompletedEventHandler), _Form, typeof(frmMain).GetMethod("bgwSoftwareUpdate_RunWorkerCompleted", _Private));
+                // The worker reports to the thread pool: Mono's WinForms context posts to the first thread that made one.
+                SynchronizationContext.SetSynchronizationContext(null);
+                object[] _Result = null;
+                _Worker.RunWorkerCompleted += (_s, _e) => _Result = (object[])_e.Result;
+                _Body(_Argument =>
                 {
-                    // Not disposed: its terminal saves its log on Dispose, and this form was never loaded.
-                    frmMain _Form = new frmMain(new string[0]);
-                    BindingFlags _Private = BindingFlags.NonPublic | BindingFlags.Instance;
-                    typeof(frmMain).GetField("_SoftwareUpdateServer", _Private).SetValue(_Form, _Url);
-                    typeof(frmMain).GetField("_FrmAsync", _Private).SetValue(_Form, new frmAsync("Software update", string.Empty, false));
-                    BackgroundWorker _Worker = (BackgroundWorker)typeof(frmMain).GetField("bgwSoftwareUpdate", _Private).GetValue(_Form);
-                    _Worker.RunWorkerCompleted -= (RunWorkerCompletedEventHandler)Delegate.CreateDelegate(typeof(RunWorkerCompletedEventHandler), _Form, typeof(frmMain).GetMethod("bgwSoftwareUpdate_RunWorkerCompleted", _Private));
-                    // The worker reports to the thread pool: Mono's WinForms context posts to the first thread that made one.
-                    SynchronizationContext.SetSynchronizationContext(null);
-                    object[] _Result = null;
-                    _Worker.RunWorkerCompleted += (_s, _e) => _Result = (object[])_e.Result;
-                    _Body(_Argument =>
+                    _Result = null;
+                    _Worker.RunWorkerAsync(_Argument);
+                    DateTime _End = DateTime.Now.AddSeconds(90);
+                    while (_Result == null && DateTime.Now < _End)
                     {
-                        _Result = null;
-                        _Worker.RunWorkerAsync(_Argument);
-                        DateTime _End = DateTime.Now.AddSeconds(90);
-                        while (_Result == null && DateTime.Now < _End)
-                        {
-                            Thread.Sleep(50);
-                        }
-                        Assert.NotNull(_Result);
-                        return _Result;
-                    });
-                }
-                catch (Exception _ex)
-                {
-                    _Error = _ex;
-                }
-            }) { IsBackground = true };
-            _Thread.SetApartmentState(ApartmentState.STA);
-            _Thread.Start();
-            Assert.True(_Thread.Join(TimeSpan.FromSeconds(300)), "The update steps did not end");
-            if (_Error != null) throw new Exception("On the UI thread", _Error);
+                        Thread.Sleep(50);
+                    }
+                    Assert.NotNull(_Result);
+                    return _Result;
+                });
+            }, 300, "The update steps did not end");
         }
 
         [Fact]

@@ -51,12 +51,7 @@ namespace Logic.Tests
 
         private static void RunSta(Action _Action)
         {
-            Exception _Error = null;
-            Thread _Thread = new Thread(() => { try { _Action(); } catch (Exception _ex) { _Error = _ex; } }) { IsBackground = true };
-            _Thread.SetApartmentState(ApartmentState.STA);
-            _Thread.Start();
-            Assert.True(_Thread.Join(TimeSpan.FromSeconds(60)), "The settings dialog was not answered");
-            if (_Error != null) throw new Exception("On the UI thread", _Error);
+            StaThread.Run(_Action, 60, "The settings dialog was not answered");
         }
 
         private static IEnumerable<Control> AllControls(Control _Parent)
