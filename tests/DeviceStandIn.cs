@@ -4,6 +4,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 
 public sealed class DeviceStandIn : IDisposable
 {
@@ -14,6 +15,23 @@ public sealed class DeviceStandIn : IDisposable
     public DeviceStandIn(params string[] Options)
     {
         Run("start \"" + Folder + "\" " + string.Join(" ", Options));
+    }
+
+    /// <summary>
+    /// Writes a PicoDOS program (not an app) to prog.run in the folder: a 28-byte big-endian header,
+    /// <paramref name="TextBytes"/> text and 100 data bytes. Gives its path; <paramref name="Code"/> is
+    /// what the instrument should load.
+    /// </summary>
+    public string WriteProgram(int TextBytes, out byte[] Code)
+    {
+        Code = Enumerable.Range(0, TextBytes + 100).Select(_I => (byte)(_I * 7)).ToArray();
+        byte[] _Header = new byte[28];
+        _Header[1] = 0x07;
+        _Header[4] = (byte)(TextBytes >> 8); _Header[5] = (byte)TextBytes;
+        _Header[9] = 0x64;
+        string _Path = Path.Combine(Folder, "prog.run");
+        File.WriteAllBytes(_Path, _Header.Concat(Code).ToArray());
+        return _Path;
     }
 
     public void Dispose()

@@ -3,7 +3,6 @@
 // ExtendedSerialPort's DataReceived poll (and the port opens only with device.sh's ptyshim.so).
 using System;
 using System.IO;
-using System.Linq;
 using System.Text;
 using Xunit;
 
@@ -56,14 +55,8 @@ namespace Logic.Tests
             using (DeviceStandIn _Device = new DeviceStandIn("--password", "secret"))
             using (SerialCommunication _Serial = Open(_Device))
             {
-                // A PicoDOS program (not an app): 28-byte big-endian header, text and 100 data bytes.
-                byte[] _Code = Enumerable.Range(0, _TextBytes + 100).Select(_I => (byte)(_I * 7)).ToArray();
-                byte[] _Header = new byte[28];
-                _Header[1] = 0x07;
-                _Header[4] = (byte)(_TextBytes >> 8); _Header[5] = (byte)_TextBytes;
-                _Header[9] = 0x64;
-                string _Path = Path.Combine(_Device.Folder, "prog.run");
-                File.WriteAllBytes(_Path, _Header.Concat(_Code).ToArray());
+                byte[] _Code;
+                string _Path = _Device.WriteProgram(_TextBytes, out _Code);
 
                 DeviceHelper _Helper = new DeviceHelper(_Serial);
                 Assert.True(_Helper.EnterPicoDos("secret"));

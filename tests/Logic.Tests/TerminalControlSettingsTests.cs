@@ -103,16 +103,16 @@ namespace Logic.Tests
 
                 SerialCommunication _Serial = new SerialCommunication("COM1");
                 TerminalControl _Next = NewTerminal(_Serial);
+                Form _NextForm = _Next.FindForm();
                 // As frmMain: centred by default, the stored place restored in Load.
-                _Next.FindForm().StartPosition = FormStartPosition.CenterScreen;
-                _Next.FindForm().Load += (_s, _e) => _Next.RestoreFormSettings();
-                _Next.FindForm().Show();
+                _NextForm.StartPosition = FormStartPosition.CenterScreen;
+                _NextForm.Load += (_s, _e) => _Next.RestoreFormSettings();
+                _NextForm.Show();
 
                 Assert.Equal(new object[] { "COM7", SerialCommunication.BaudRates.n057600, Parity.Even, SerialCommunication.DataBits.n7, StopBits.Two },
                              new object[] { _Serial.iPortName, _Serial.iBaudRate, _Serial.iParity, _Serial.iDataBits, _Serial.iStopBits });
                 Assert.Equal(new object[] { _First.Font.Name, 14f, true, true, Color.Navy.ToArgb(), Color.Yellow.ToArgb(), true },
                              new object[] { _Next.Font.Name, _Next.Font.Size, _Next.Font.Bold, _Next.Font.Italic, _Next.BackColor.ToArgb(), _Next.ForeColor.ToArgb(), _Next.WordWrap });
-                Form _NextForm = _Next.FindForm();
                 Assert.Equal(new object[] { new Point(20, 30), new Size(300, 200), new Size(32, 32) },
                              new object[] { _NextForm.Location, _NextForm.Size, _NextForm.Controls.OfType<CustomToolStrip>().Single().ImageScalingSize });
                 _NextForm.Close();

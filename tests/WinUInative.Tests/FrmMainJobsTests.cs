@@ -288,15 +288,9 @@ namespace WinUInative.Tests
         public void FirmwareUpdate_WithPasswordAndThePreselectedSpeed_LoadsTheProgram()
         {
             frmMain _Form = StartWithDevice("--config", "CTD7", "--password", "secret");
-            // A PicoDOS program (not an app): 28-byte big-endian header, 940 text and 100 data bytes
-            // (a last block of 16 bytes, shorter than the header).
-            byte[] _Code = Enumerable.Range(0, 1040).Select(_I => (byte)(_I * 7)).ToArray();
-            byte[] _Header = new byte[28];
-            _Header[1] = 0x07;
-            _Header[4] = 0x03; _Header[5] = 0xAC;
-            _Header[9] = 0x64;
-            string _Program = Path.Combine(_Device.Folder, "prog.run");
-            File.WriteAllBytes(_Program, _Header.Concat(_Code).ToArray());
+            // 940 text bytes: a last block of 16 bytes, shorter than the header.
+            byte[] _Code;
+            string _Program = _Device.WriteProgram(940, out _Code);
 
             Eto.Mac.Platform.Answers.Enqueue(_Program);
             Execute(_Form, "cmdFirmwareUpdate", true);
