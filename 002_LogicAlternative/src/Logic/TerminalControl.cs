@@ -77,6 +77,23 @@ namespace Logic
         #region Properties
 
         /// <summary>
+        /// The terminal keeps its size on a font change: Mono gives a multiline TextBox back its designed height then.
+        /// </summary>
+        public override Font Font
+        {
+            get
+            {
+                return base.Font;
+            }
+            set
+            {
+                Size _Size = Size;
+                base.Font = value;
+                Size = _Size;
+            }
+        }
+
+        /// <summary>
         /// Contains settings for communicating with the serial port.
         /// Settings can only be saved once a SerialCommunication object is passed to the control.
         /// </summary>
@@ -121,10 +138,7 @@ namespace Logic
                         }
 
                         /// Apply the visual settings of the form.
-                        // Mono gives a multiline TextBox back its designed height on a font change.
-                        Size _Size = Size;
                         Font = Result.Visual.Font;
-                        Size = _Size;
                         BackColor = Result.Visual.BackColor;
                         ForeColor = Result.Visual.TextColor;
 

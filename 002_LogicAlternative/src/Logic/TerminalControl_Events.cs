@@ -535,10 +535,7 @@ namespace Logic
             if (_Result != ResultTypes.Cancel)
             {
                 /// Apply control specific settings.
-                // Mono gives a multiline TextBox back its designed height on a font change.
-                Size _Size = Size;
                 Font = _NewSettings.Visual.Font;
-                Size = _Size;
                 BackColor = _NewSettings.Visual.BackColor;
                 ForeColor = _NewSettings.Visual.TextColor;
                 ShowSettingsOnStartup = _NewSettings.General.ShowOnStartup;
