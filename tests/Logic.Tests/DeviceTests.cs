@@ -3,7 +3,6 @@
 // ExtendedSerialPort's DataReceived poll (and the port opens only with device.sh's ptyshim.so).
 using System;
 using System.IO;
-using System.Text;
 using Xunit;
 
 namespace Logic.Tests
@@ -12,7 +11,7 @@ namespace Logic.Tests
     {
         private static SerialCommunication Open(DeviceStandIn Device)
         {
-            return new SerialCommunication(Device.Port) { iEncoding = Encoding.GetEncoding("windows-1250") };
+            return new SerialCommunication(Device.Port);
         }
 
         [Fact]
@@ -60,6 +59,7 @@ namespace Logic.Tests
 
                 DeviceHelper _Helper = new DeviceHelper(_Serial);
                 Assert.True(_Helper.EnterPicoDos("secret"));
+                Assert.Equal(DeviceHelper.States.Pico, _Helper.GetCurrentState());
                 Assert.True(_Helper.UploadProgram_CF2(_Path, SerialCommunication.BaudRates.n115200));
                 Assert.Equal(_Code, File.ReadAllBytes(Path.Combine(_Device.Folder, "load.bin")));
             }

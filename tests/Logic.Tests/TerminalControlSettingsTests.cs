@@ -14,9 +14,9 @@ using static Logic.frmTerminalControlSettings;
 namespace Logic.Tests
 {
     /// <summary>
-    /// The settings dialog and Settings.xml as TerminalControl uses them. Each terminal's
-    /// Settings.xml is pointed at a folder of its own; the dialog is answered by finding the open
-    /// form and working its controls.
+    /// The settings dialog and Settings.xml as TerminalControl uses them, and its keys and captures.
+    /// Each terminal's Settings.xml is pointed at a folder of its own; the dialog is answered by
+    /// finding the open form and working its controls.
     /// </summary>
     [Collection("WinForms")]
     public class TerminalControlSettingsTests : IDisposable
@@ -179,6 +179,73 @@ namespace Logic.Tests
                 }
 
                 Assert.Equal(new[] { true, false }, _ExitShown);
+            });
+        }
+
+        [Fact]
+        public void UnreadableSettingsStillShowTheInstrumentsOutput()
+        {
+            RunSta(() =>
+            {
+                File.WriteAllText(SettingsPath, "not settings");
+                SerialCommunication _Serial = new SerialCommunication("COM1");
+                NewTerminal(_Serial);
+                Assert.NotNull(typeof(SerialCommunication).GetField("MessageReceived", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_Serial));
+            });
+        }
+
+        /// <summary>
+        /// An arrow, Alt or Ctrl pressed alone gives no KeyPress: the next key is typed as usual.
+        /// </summary>
+        [Fact]
+        public void KeyAfterAnArrowAltOrCtrlAloneIsTyped()
+        {
+            RunSta(() =>
+            {
+                TerminalControl _Terminal = NewTerminal(new SerialCommunication("COM1"));
+                _Terminal.Remote = new RemoteHandler(_Terminal.Serial);
+                _Terminal.FindForm().Show();
+                List<TerminalControl.SerialKeyPressEventArgs> _Typed = new List<TerminalControl.SerialKeyPressEventArgs>();
+                _Terminal.SerialKeyPressed += (_s, _e) => _Typed.Add(_e);
+                MethodInfo _KeyDown = typeof(TerminalControl).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance);
+                foreach (Keys _Alone in new[] { Keys.Left, Keys.Menu | Keys.Alt, Keys.ControlKey | Keys.Control })
+                {
+                    _KeyDown.Invoke(_Terminal, new object[] { new KeyEventArgs(_Alone) });
+                    _KeyDown.Invoke(_Terminal, new object[] { new KeyEventArgs(Keys.Q) });
+                    typeof(TerminalControl).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(_Terminal, new object[] { new KeyPressEventArgs('q') });
+                }
+                Assert.Equal(3, _Typed.Count(_K => _K.KeyChar == 'q' && !_K.Ignore && !_K.ControlOther));
+                _Terminal.FindForm().Close();
+            });
+        }
+
+        /// <summary>
+        /// A capture file that can no longer be written goes on in a copy of the session log; the
+        /// other captures are saved as before.
+        /// </summary>
+        [Fact]
+        public void CaptureThatCanNoLongerBeWrittenGoesOnInARestoredCopy()
+        {
+            RunSta(() =>
+            {
+                TerminalControl _Terminal = NewTerminal(new SerialCommunication("COM1"));
+                _Terminal.FindForm().Show();
+                string _Lost = Path.Combine(_Folder, "gone", "lost.txt");
+                string _Kept = Path.Combine(_Folder, "kept.txt");
+                Directory.CreateDirectory(Path.GetDirectoryName(_Lost));
+                _Terminal.StartCapture(_Lost);
+                _Terminal.StartCapture(_Kept);
+                Directory.Delete(Path.GetDirectoryName(_Lost));
+                TerminalControl.CaptureErrorEventArgs _Error = null;
+                _Terminal.CaptureError += (_s, _e) => _Error = _e;
+
+                _Terminal.SaveCaptures();
+
+                Assert.Equal(_Lost, _Error.OriginalPath);
+                Assert.Equal(new[] { _Error.RestoredPath, _Kept }.OrderBy(_P => _P), _Terminal.ActiveCaptures.OrderBy(_P => _P));
+                Assert.True(File.Exists(_Kept));
+                _Terminal.FindForm().Close();
+                File.Delete(_Error.RestoredPath);
             });
         }
     }

@@ -67,6 +67,7 @@ namespace Logic
                     XsellCopy.StandardInput.Write(_Text);
                     XsellCopy.StandardInput.Close();
                     XsellCopy.WaitForExit();
+                    XsellCopy.Dispose();
                 }
                 else if (Platform == Platform.Mac)
                 {
@@ -86,6 +87,7 @@ namespace Logic
                     XsellCopy.StandardInput.Write(_Text);
                     XsellCopy.StandardInput.Close();
                     XsellCopy.WaitForExit();
+                    XsellCopy.Dispose();
                 }
             }
         }
@@ -140,6 +142,7 @@ namespace Logic
                 // the child while this side waits.
                 txt = XsellCopy.StandardOutput.ReadToEnd();
                 XsellCopy.WaitForExit();
+                XsellCopy.Dispose();
             }
             else if (Platform == Platform.Mac)
             {
@@ -157,6 +160,7 @@ namespace Logic
                 XsellCopy.Start();
                 txt = XsellCopy.StandardOutput.ReadToEnd();
                 XsellCopy.WaitForExit();
+                XsellCopy.Dispose();
             }
 
             return txt;

@@ -149,14 +149,14 @@ namespace Logic
             string _Response = _Serial.WriteAndRead(string.Empty, _Delay, true);
 
             // The order of these checks matters. A main-menu prompt ending exactly in "?" also
-            // passes the Asleep test, and any response ending in ">" passes the GUI test before
-            // Pico or PBM are tried. A response matching none of them stays Unknown.
+            // passes the Asleep test, and the Pico and PBM prompts also end in ">", so they are
+            // tried before GUI. A response matching none of them stays Unknown.
             if (CheckState(States.DoNotDisturb, _Response)) { _State = States.DoNotDisturb; } //DND
             else if (CheckState(States.Asleep, _Response)) { _State = States.Asleep; } //Asleep
             else if (CheckState(States.MainMenu, _Response)) { _State = States.MainMenu; } //MainMenu
-            else if (CheckState(States.GUI, _Response)) { _State = States.GUI; } //GUI
             else if (CheckState(States.Pico, _Response)) { _State = States.Pico; } //PicoDOS
             else if (CheckState(States.PBM, _Response)) { _State = States.PBM; } //PBM
+            else if (CheckState(States.GUI, _Response)) { _State = States.GUI; } //GUI
 
             return _State;
         }
@@ -336,7 +336,7 @@ namespace Logic
 
         public bool UploadParameterPack(byte[] _Parameters, SerialCommunication.BaudRates BaudRate = SerialCommunication.BaudRates.n009600)
         {
-            bool _Result = true;
+            bool _Result = false;
             SerialCommunication.BaudRates _OriginalBaud = _Serial.iBaudRate;
 
 
@@ -690,8 +690,8 @@ namespace Logic
 
                     //Download the file
                     var _Bytes = XModemReceiveBytes(_FileSize);
-                    // A transfer that does not end normally returns null. No file is written, yet
-                    // the result stays true.
+                    // A transfer that does not end normally returns null: no file is written and
+                    // the result is false.
                     if (_Bytes != null)
                     {
                         using (FileStream _FS = new FileStream(FileName, FileMode.Create, FileAccess.Write))
@@ -699,6 +699,10 @@ namespace Logic
                             _FS.Write(_Bytes, 0, _Bytes.Length);
                             _FS.Flush();
                         }
+                    }
+                    else
+                    {
+                        _Result = false;
                     }
                 }
                 Thread.Sleep(1000);
@@ -1054,8 +1058,9 @@ namespace Logic
                 get
                 {
                     // The value is capped at 100 because callers report whole 1024-byte blocks
-                    // that can exceed the total. For example, 1500 of 1000 gives 100.
-                    return Math.Min(100, ((double)TransferedBytes / (double)TotalBytes) * 100);
+                    // that can exceed the total. For example, 1500 of 1000 gives 100. An unknown
+                    // total of 0 gives 0.
+                    return TotalBytes == 0 ? 0 : Math.Min(100, ((double)TransferedBytes / (double)TotalBytes) * 100);
                 }
             }
 
@@ -1403,9 +1408,8 @@ namespace Logic
         {
             bool _Result = true;
 
-            // In a custom format "/" becomes the current culture's date separator, so the text can
-            // differ on PCs not using "/".
-            string _CurrTime = DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss"); //Updated for PicoDOS 2.01 (PicoDOS versions 1.x were not case sensitive)
+            // The invariant culture keeps "/" and ":" whatever separators the PC's culture uses.
+            string _CurrTime = DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture); //Updated for PicoDOS 2.01 (PicoDOS versions 1.x were not case sensitive)
             var _Response = _Serial.WriteAndRead(_CurrTime, ResponseDelay ?? 2000);
 
             if (_ExpectedResponse != null)
@@ -1572,6 +1576,7 @@ namespace Logic
                 List<byte> _Packet = new ArraySegment<byte>(_Bytes, i, Math.Min(_Size, _Bytes.Length - ((i / _Size) * _Size))).ToList();
                 _CurrentXModem.AddToOutboundPacket(_Packet.ToArray());
                 _XModemBytesSent+= _Packet.Count;
+                _Result += _Packet.Count;
 
                 DataTransferEventArgs _DTEvArgs = new DataTransferEventArgs(_Bytes.Length, _XModemBytesSent);
                 if (_CancelRequest)

@@ -154,7 +154,7 @@ namespace Logic
             try
             {
                 await Connection.Start(new LongPollingTransport());
-                await StartAsHost(new Guid(Connection.ConnectionId));
+                if (!await StartAsHost(new Guid(Connection.ConnectionId))) throw new System.Net.Http.HttpRequestException("startAsHost failed");
             }
             catch (System.Net.Http.HttpRequestException)
             {
@@ -174,6 +174,7 @@ namespace Logic
             HubProxy.On<string>("StartedAsClient", async Id =>
             {
                 BroadcastMessageIndex = 0;
+                if (_MessageStorage != null) _MessageStorage.StopRead();
                 _MessageStorage = new MessageStorage();
                 _MessageStorage.MessageRead += _MessageStorage_MessageRead;
                 _MessageStorage.StartRead();
@@ -190,7 +191,7 @@ namespace Logic
             {
                 Connection.TransportConnectTimeout = TimeSpan.FromMilliseconds(4000);
                 await Connection.Start(new LongPollingTransport());
-                await StartAsClient(HostId, new Guid(Connection.ConnectionId));
+                if (!await StartAsClient(HostId, new Guid(Connection.ConnectionId))) throw new System.Net.Http.HttpRequestException("startAsClient failed");
             }
             catch (System.Net.Http.HttpRequestException)
             {
@@ -291,6 +292,7 @@ namespace Logic
             try
             {
                 await HubProxy.Invoke("startAsClient", serverId, Id);
+                _ReturnValue = true;
             }
             catch (Exception) { }
             return _ReturnValue;
@@ -336,7 +338,7 @@ namespace Logic
             public void StartRead()
             {
                 _StopFlag = false;
-                System.Threading.Thread t = new System.Threading.Thread(StartReading);
+                System.Threading.Thread t = new System.Threading.Thread(StartReading) { IsBackground = true };
                 t.Start();
                 return;
             }

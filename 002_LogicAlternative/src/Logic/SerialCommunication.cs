@@ -96,7 +96,7 @@ namespace Logic
         public bool IsOpen { get { return iPort.IsOpen; } }
 
         [DefaultValue(typeof(Encoding), "windows-1250")]
-        public Encoding iEncoding { get; set; }
+        public Encoding iEncoding { get; set; } = Encoding.GetEncoding("windows-1250");
 
         #endregion Properties
 
@@ -313,21 +313,22 @@ namespace Logic
             string _returnvalue = null;
 
             this._WriteAndRead = true;
+            int _previousdelay = this.ResponseDelay;
             try
             {
-                int _previousdelay = this.ResponseDelay;
                 if (ResponseDelay.HasValue)
                     this.ResponseDelay = ResponseDelay.Value;
 
                 CheckPortStatus();
+                this._WaitingForResponse = true; //before the write, so that a quick reply is not missed
                 iPort.Write(Message + (AppendLineFeed ? LineFeed : string.Empty));
                 _returnvalue = WaitForResponse() ? this._ReturnMessage : "Serial Error";
-                this.ResponseDelay = _previousdelay;
             }
             catch (Exception)
             {
                 _returnvalue = "Serial Error";
             }
+            this.ResponseDelay = _previousdelay;
             this._WriteAndRead = false;
 
             return _returnvalue;
@@ -348,20 +349,21 @@ namespace Logic
         {
             this._ReturnBytes = new byte[ResponseSize];
             this._WriteAndReadBytes = true;
+            int _previousdelay = this.ResponseDelay;
             try
             {
-                int _previousdelay = this.ResponseDelay;
                 if (ResponseDelay.HasValue)
                     this.ResponseDelay = ResponseDelay.Value;
 
                 CheckPortStatus();
+                this._WaitingForResponse = true;
                 iPort.Write(Bytes, 0, Bytes.Length);
 
                 WaitForResponse();
-                this.ResponseDelay = _previousdelay;
             }
             catch (Exception)
             { }
+            this.ResponseDelay = _previousdelay;
             this._WriteAndReadBytes = false;
 
             return this._ReturnBytes;
@@ -371,7 +373,6 @@ namespace Logic
         {
             const int MAXWAITTIME = 5000; //maximum time allowed to wait for a response
 
-            this._WaitingForResponse = true;
             this._SuppressDataReceived = true;  //we're running code in the UI thread so the DataReceived event must be suppressed
             int _waittime = MAXWAITTIME + ResponseDelay;
 

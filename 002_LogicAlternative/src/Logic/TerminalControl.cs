@@ -152,7 +152,12 @@ namespace Logic
                     }
                     catch (Exception _ex)
                     {
-
+                        /// The stored settings could not be applied; the instrument's output is still shown.
+                        if (_Serial != null)
+                        {
+                            _Serial.MessageReceived -= _Serial_MessageReceived;
+                            _Serial.MessageReceived += _Serial_MessageReceived;
+                        }
                     }
                 }
                 else if (_Serial != null)
@@ -267,7 +272,8 @@ namespace Logic
         {
             try
             {
-                foreach (KeyValuePair<string, StringBuilder> _Pair in _Captures)
+                /// A copy is enumerated: a capture that can't be written is replaced by its restore file.
+                foreach (KeyValuePair<string, StringBuilder> _Pair in _Captures.ToList())
                 {
                     if (_Remove)
                     {
@@ -323,7 +329,7 @@ namespace Logic
         /// </summary>
         public void SaveCaptures()
         {
-            foreach (KeyValuePair<string, StringBuilder> _Pair in _Captures)
+            foreach (KeyValuePair<string, StringBuilder> _Pair in _Captures.ToList())
             {
                 SaveCapture(_Pair.Key, _Pair.Value);
             }

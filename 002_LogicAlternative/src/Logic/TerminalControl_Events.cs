@@ -184,7 +184,8 @@ namespace Logic
 
         protected override void Dispose(bool disposing)
         {
-            if (!DesignMode)
+            /// The log and the captures exist once the control was created.
+            if (!DesignMode && _sbLog != null)
             {
                 SaveLog();
 
@@ -227,6 +228,9 @@ namespace Logic
         protected override void OnKeyDown(KeyEventArgs e)
         {
             e.Handled = true;
+
+            /// Ctrl, Alt and the left and right arrows give no KeyPress of their own, so their flags end at the next key.
+            _ControlOther = _Ignore = false;
 
             if(e.KeyData == (Keys.C | Keys.Control))
             {

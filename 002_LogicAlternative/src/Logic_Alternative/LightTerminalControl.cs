@@ -17,9 +17,9 @@ namespace Logic_Alternative
         public string Text
         {
             get { return _Text; }
-            // Setting the text invalidates the control so the new content appears on the next
-            // paint.
-            set { _Text = value; Invalidate(); }
+            // Setting the text sizes the scroll range to the text and invalidates the control so
+            // the new content appears on the next paint.
+            set { _Text = value; AutoScrollMinSize = TextRenderer.MeasureText(value, Font); Invalidate(); }
         }
 
         #endregion
@@ -31,7 +31,7 @@ namespace Logic_Alternative
             this.DoubleBuffered = true;
             this.ResizeRedraw = true;
 
-            // The scroll range is fixed at 600 by 600 pixels whatever the length of the text.
+            // The scroll range starts at 600 by 600 pixels; setting Text gives it the text's size.
             this.AutoScrollMinSize = new Size(600, 600);
             this.VScroll = true;
             this.HScroll = true;
@@ -68,7 +68,7 @@ namespace Logic_Alternative
             int horizontalScrollValue = this.HorizontalScroll.Value;
             int verticalScrollValue = this.VerticalScroll.Value;
 
-            TextRenderer.DrawText(e.Graphics, Text, this.Font, new Rectangle(-1 * horizontalScrollValue, -1 * verticalScrollValue, this.Width + horizontalScrollValue, this.Height + verticalScrollValue), this.ForeColor, TextFormatFlags.Default);
+            TextRenderer.DrawText(e.Graphics, Text, this.Font, new Rectangle(0, 0, this.Width + horizontalScrollValue, this.Height + verticalScrollValue), this.ForeColor, TextFormatFlags.Default);
 
         }
 

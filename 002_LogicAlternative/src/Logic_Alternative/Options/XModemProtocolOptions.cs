@@ -130,8 +130,7 @@ namespace Logic_Alternative.Options
         public IXModemProtocolOptions Clone()
         {
             // Each property goes through its setter in the listed order, so the limits apply
-            // again. The CRC count is capped against the clone's total before that total is
-            // copied.
+            // again. The total is copied before the CRC count, which is capped against it.
             return new XModemProtocolOptions
             {
                 CANSentDuringAbort = this.CANSentDuringAbort,
@@ -148,8 +147,8 @@ namespace Logic_Alternative.Options
                 SenderOneKPacketSize = this.SenderOneKPacketSize,
                 ReceiverInitializationTimeout = this.ReceiverInitializationTimeout,
                 ReceiverTimeoutDuringPacketReception = this.ReceiverTimeoutDuringPacketReception,
-                ReceiverMaxNumberOfInitializationBytesForCRC = this.ReceiverMaxNumberOfInitializationBytesForCRC,
                 ReceiverMaxNumberOfInitializationBytesInTotal = this.ReceiverMaxNumberOfInitializationBytesInTotal,
+                ReceiverMaxNumberOfInitializationBytesForCRC = this.ReceiverMaxNumberOfInitializationBytesForCRC,
                 ReceiverConsecutiveNAKsRequiredForCancellation = this.ReceiverConsecutiveNAKsRequiredForCancellation,
             };
         }

@@ -5,7 +5,7 @@ namespace Logic_Alternative.Configuration.Elements
         public SenderInitializationTimeoutElement() { }
 
         [System.ComponentModel.DefaultValue(10000)]
-        public int Value { get; set; }
+        public int Value { get; set; } = 10000;
 
         public override string ToString()
         {
