@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using WinUI;
@@ -42,7 +43,7 @@ namespace Logic.Tests
                 // The worker reports to the thread pool: Mono's WinForms context posts to the first thread that made one.
                 SynchronizationContext.SetSynchronizationContext(null);
                 object[] _Result = null;
-                _Worker.RunWorkerCompleted += (_s, _e) => _Result = (object[])_e.Result;
+                _Worker.RunWorkerCompleted += (_s, _e) => _Result = _e.Error == null ? (object[])_e.Result : new object[] { _e.Error };
                 _Body(_Argument =>
                 {
                     _Result = null;
@@ -91,6 +92,14 @@ namespace Logic.Tests
 
             WithForm(_Server.Url, _Step => Assert.False((bool)_Step(new object[] { "Prepare", _Package, new string('0', 32) })[1]));
             Assert.False(File.Exists(Path.Combine(_Folder, "TorsaNex.")));
+        }
+
+        [Fact]
+        public void Check_IndexSentWithoutItsLength_IsReadWhole()
+        {
+            string _Index = File.ReadAllText(Path.Combine(_Server.Folder, "TorsaNexinal_Index_LINUX.txt"));
+            WithForm(UpdateServerFixture.ServeOnceWithoutLength(_Index), _Step =>
+                Assert.Equal(new object[] { "Check", true, false, UpdateServerFixture.Version }, _Step(new object[] { "Check", "Normal" }).Take(4).ToArray()));
         }
 
         [Fact]

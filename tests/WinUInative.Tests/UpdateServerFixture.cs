@@ -3,6 +3,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 
 namespace WinUInative.Tests
 {
@@ -35,6 +37,28 @@ namespace WinUInative.Tests
             int _Port = ((IPEndPoint)_Listener.LocalEndpoint).Port;
             _Listener.Stop();
             return _Port;
+        }
+
+        /// <summary>
+        /// Serves <paramref name="_Body"/> once, as HTTP/1.0 with no Content-Length (the length is
+        /// where the connection ends), on a free 127.0.0.1 port; gives the address.
+        /// </summary>
+        public static string ServeOnceWithoutLength(string _Body)
+        {
+            TcpListener _Listener = new TcpListener(IPAddress.Loopback, 0);
+            _Listener.Start();
+            new Thread(() =>
+            {
+                using (TcpClient _Client = _Listener.AcceptTcpClient())
+                using (NetworkStream _Stream = _Client.GetStream())
+                {
+                    _Stream.Read(new byte[4096], 0, 4096);
+                    byte[] _Reply = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: text/plain\r\n\r\n" + _Body);
+                    _Stream.Write(_Reply, 0, _Reply.Length);
+                }
+                _Listener.Stop();
+            }) { IsBackground = true }.Start();
+            return string.Format("http://127.0.0.1:{0}/", ((IPEndPoint)_Listener.LocalEndpoint).Port);
         }
 
         private static void Script(params string[] _Args)

@@ -91,10 +91,16 @@ namespace WinUI
 		{
 			Impersonator I = new Impersonator();
 			// The program is started under the token from Impersonator, and the previous identity
-			// is restored afterwards.
+			// is restored afterwards, also when the start fails.
 			var X = I.GetToken().Impersonate();
-			Process.Start(new ProcessStartInfo(_InstallPath, "Install") { WorkingDirectory = Path.GetDirectoryName(_InstallPath) });
-			X.Undo();
+			try
+			{
+				Process.Start(new ProcessStartInfo(_InstallPath, "Install") { WorkingDirectory = Path.GetDirectoryName(_InstallPath) });
+			}
+			finally
+			{
+				X.Undo();
+			}
 		}
 
 		private void DeleteShortcut(string _Directory, string _Name, bool _RemoveFolderIfEmpty)

@@ -553,10 +553,11 @@ namespace WinUI
                     {
                         using (Stream _ResponseStream = _Response.GetResponseStream())
                         {
-                            byte[] _Bytes = new byte[_Response.ContentLength];
-                            _ResponseStream.Read(_Bytes, 0, _Bytes.Length);
+                            // Read to its end: the index may come in pieces, or with no length.
+                            MemoryStream _Bytes = new MemoryStream();
+                            _ResponseStream.CopyTo(_Bytes);
                             _ResponseStream.Flush();
-                            _IndexFile = Encoding.ASCII.GetString(_Bytes);
+                            _IndexFile = Encoding.ASCII.GetString(_Bytes.ToArray());
                         }
                         _Response.Close();
                     }
@@ -608,8 +609,8 @@ namespace WinUI
                             {
                                 // Report progress maximum every 1 second
                                 bgwSoftwareUpdate.ReportProgress(1, new object[] { "Download", _e.BytesReceived, _e.TotalBytesToReceive });
+                                _Elapsed = DateTime.Now;
                             }
-                            _Elapsed = DateTime.Now;
                         }
                     });
 
@@ -653,6 +654,13 @@ namespace WinUI
                 {
                     System.Threading.Thread.Sleep(200);
                 }
+                // A download that stalled is stopped and fails.
+                if (!_DownloadDone)
+                {
+                    _Client.CancelAsync();
+                    _Success = false;
+                }
+                _Client.Dispose();
 
                 e.Result = new object[] { "Download", _Success, _DownloadFile, _MD5 };
 
@@ -908,11 +916,11 @@ namespace WinUI
                 {
                     if (this._Remote.ConnectionStatus != RemoteHandler.ConnectionTypes.Client)
                     {
-                        txtTerminal.SendCommand(_e.Value.ToString("MM/dd/yyyy HH:mm:ss"), true);
+                        txtTerminal.SendCommand(_e.Value.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), true);
                     }
                     else
                     {
-                        await _Remote.RelayMessageToHost(_e.Value.ToString("MM/dd/yyyy HH:mm:ss") + _NewLine);
+                        await _Remote.RelayMessageToHost(_e.Value.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + _NewLine);
                     }
                 });
 
@@ -1175,7 +1183,7 @@ namespace WinUI
                 _IsInPicoDos = true;
             }
 
-            _DeviceHelper.UploadProgress += new EventHandler<DeviceHelper.DataTransferEventArgs>((_s, _e) =>
+            EventHandler<DeviceHelper.DataTransferEventArgs> _Progress = new EventHandler<DeviceHelper.DataTransferEventArgs>((_s, _e) =>
                 {
                     if (_e.Error)
                     {
@@ -1186,6 +1194,7 @@ namespace WinUI
                         bgwUpdate.ReportProgress(1, new object[] { true, _e });
                     }
                 });
+            _DeviceHelper.UploadProgress += _Progress;
 
             if (_Success)
             {
@@ -1198,6 +1207,7 @@ namespace WinUI
                     _Success = _DeviceHelper.UploadProgram_CF2(_FilePath, _DownloadSpeed); 
                 }
             }
+            _DeviceHelper.UploadProgress -= _Progress;
 
 
             if (_Success)
@@ -1441,7 +1451,7 @@ namespace WinUI
 
             bgwXmodemReceive.ReportProgress(1, new object[] { false, "Initializing..." });
 
-            _DeviceHelper.XModemPacketReceived += new EventHandler<DeviceHelper.DataTransferEventArgs>((_s, _e) =>
+            EventHandler<DeviceHelper.DataTransferEventArgs> _Progress = new EventHandler<DeviceHelper.DataTransferEventArgs>((_s, _e) =>
                 {
                     if (_e.Error)
                     {
@@ -1453,8 +1463,10 @@ namespace WinUI
                     }
 
                 });
+            _DeviceHelper.XModemPacketReceived += _Progress;
 
             _Success = _DeviceHelper.DownloadXmodemFile(_FileName);
+            _DeviceHelper.XModemPacketReceived -= _Progress;
 
             bgwXmodemReceive.ReportProgress(1, new object[] { false, "Finalizing..." });
 
@@ -1538,7 +1550,7 @@ namespace WinUI
 
             bgwXmodemSend.ReportProgress(1, new object[] { false, "Initializing..." });
 
-            _DeviceHelper.XModemPacketSent += new EventHandler<DeviceHelper.DataTransferEventArgs>((_s, _e) =>
+            EventHandler<DeviceHelper.DataTransferEventArgs> _Progress = new EventHandler<DeviceHelper.DataTransferEventArgs>((_s, _e) =>
                 {
                     if (_e.Error)
                     {
@@ -1550,8 +1562,10 @@ namespace WinUI
                     }
 
                 });
+            _DeviceHelper.XModemPacketSent += _Progress;
 
             _Success = _DeviceHelper.UploadXmodemFile(_FileName);
+            _DeviceHelper.XModemPacketSent -= _Progress;
 
             e.Result = new object[] { _Success, _Canceled };
         }

@@ -49,7 +49,8 @@ namespace WinUI
                         do{
                             // Both inner loops stop while _Line still holds the next "--MRL"
                             // marker, so this test sees that marker without reading a new line.
-                            if (_Line.StartsWith("--MRL")){
+                            // Other "--MRL" lines are skipped like any other line.
+                            if (_Line.StartsWith("--MRLsend") || _Line.StartsWith("--MRLreceive")){
                                 Instructions _Instruction = new Instructions();
                                 _Instruction.SendCR = true;
 
@@ -117,8 +118,8 @@ namespace WinUI
                                         // "\r\n" ("\n" on Mono), so "A\r\nB\r\n" becomes "A\r\nB".
                                         _SendBuilder.Remove(_SendBuilder.Length - Environment.NewLine.Length, Environment.NewLine.Length);
                                         _Instruction.Send = _SendBuilder.ToString();
-                                        _SendBuilder.Clear();
                                     }
+                                    _SendBuilder.Clear();
                                 }
 
 
@@ -340,17 +341,18 @@ namespace WinUI
             if (_Exception == null){
                 btnRun.Enabled = true;
                 btnPause.Enabled = btnStop.Enabled = false;
-
-                ltvInstructions.Items.Clear();
-
-                foreach (var Instruction in _Script){
-                    ltvInstructions.Items.Add(new ListViewItem(new string[] {Instruction.DisplayText}){Tag=Instruction.Index});
-                }
-
-                ltv_Resize(ltvInstructions, null);
-
-                ResetStatusView();
             }
+
+            // After a parse error the list shows the steps parsed so far, which _Script now holds.
+            ltvInstructions.Items.Clear();
+
+            foreach (var Instruction in _Script){
+                ltvInstructions.Items.Add(new ListViewItem(new string[] {Instruction.DisplayText}){Tag=Instruction.Index});
+            }
+
+            ltv_Resize(ltvInstructions, null);
+
+            ResetStatusView();
         }
 
         /// <summary>
@@ -367,8 +369,8 @@ namespace WinUI
 
         bool _PauseRequested;
         /// <summary>
-        /// While paused, Run only clears the pause flag and the waiting worker continues. Otherwise
-        /// it resets every step and starts a fresh run.
+        /// While paused, Run clears the pause flag, so the waiting worker continues, and gives Pause
+        /// back. Otherwise it resets every step and starts a fresh run.
         /// </summary>
         private void btnRun_Click(object sender, EventArgs e)
         {
@@ -391,6 +393,8 @@ namespace WinUI
             }
             else{
                 _PauseRequested = false;
+                btnRun.Enabled = false;
+                btnPause.Enabled = true;
             }
         }
 
@@ -426,7 +430,7 @@ namespace WinUI
                     bool _Success = true;
                     bgwInstruction.ReportProgress(0, new object[] {"StartUpload", Instruction.Index});
 
-                    _DeviceHelper.UploadProgress += (_s, _e) =>{
+                    EventHandler<DeviceHelper.DataTransferEventArgs> _Progress = (_s, _e) =>{
                         if (_e.Error){
                             _Success = false;
                             bgwInstruction.CancelAsync();
@@ -435,8 +439,10 @@ namespace WinUI
 
                         bgwInstruction.ReportProgress(0, new object[] { "UploadProgress", Instruction.Index, _e });
                     };
+                    _DeviceHelper.UploadProgress += _Progress;
 
                     _Success = _DeviceHelper.UploadProgram_CF2(Instruction.Send, SerialCommunication.BaudRates.n115200);
+                    _DeviceHelper.UploadProgress -= _Progress;
                     Instruction.FileTest(_Success);
 
 
@@ -556,6 +562,7 @@ namespace WinUI
 
         private void btnStop_Click(object sender, EventArgs e)
         {
+            _PauseRequested = false;
             bgwInstruction.CancelAsync();
         }
 
