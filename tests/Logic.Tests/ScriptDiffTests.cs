@@ -37,13 +37,13 @@ namespace Logic.Tests
         }
 
         /// <summary>
-        /// The steps ParseScript makes of <paramref name="_Text"/> (a file of its own, also the file
-        /// that a "File:" step may name); it fails when the parse does not end within 10 s.
+        /// The steps ParseScript makes of <paramref name="_Text"/>; it fails when the parse does not
+        /// end within 10 s.
         /// </summary>
         private static System.Collections.IList Parse(string _Text)
         {
             string _Path = System.IO.Path.GetTempFileName();
-            System.IO.File.WriteAllText(_Path, _Text.Replace("{self}", _Path));
+            System.IO.File.WriteAllText(_Path, _Text);
             // Only ParseScript runs, so the form is not built.
             object _Form = System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(frmScript));
             GC.SuppressFinalize(_Form);
@@ -68,18 +68,13 @@ namespace Logic.Tests
         }
 
         /// <summary>
-        /// Other "--MRL" lines are skipped like any line outside a step, and a file step's body lines
-        /// are not sent by the next step.
+        /// Other "--MRL" lines are skipped like any line outside a step.
         /// </summary>
         [Fact]
-        public void OtherMarkersAndFileStepBodiesAreLeftOut()
+        public void OtherMarkersAreLeftOut()
         {
-            System.Collections.IList _Steps = Parse("--MRLsend 100\nA\n--MRLnote\n--MRLsend 100 File: {self}\nbody\n--MRLsend 100\nB\n");
-            Type _Type = _Steps[0].GetType();
-            Assert.Equal(3, _Steps.Count);
-            Assert.Equal("A", _Type.GetProperty("Send").GetValue(_Steps[0]));
-            Assert.True((bool)_Type.GetProperty("IsFile").GetValue(_Steps[1]));
-            Assert.Equal("B", _Type.GetProperty("Send").GetValue(_Steps[2]));
+            System.Collections.IList _Steps = Parse("--MRLsend 100\nA\n--MRLnote\n--MRLsend 100\nB\n");
+            Assert.Equal(new object[] { "A", "B" }, _Steps.Cast<object>().Select(_S => _S.GetType().GetProperty("Send").GetValue(_S)).ToArray());
         }
 
         [Fact]

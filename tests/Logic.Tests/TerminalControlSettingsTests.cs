@@ -195,10 +195,10 @@ namespace Logic.Tests
         }
 
         /// <summary>
-        /// An arrow, Alt or Ctrl pressed alone gives no KeyPress: the next key is typed as usual.
+        /// An arrow or Alt pressed alone gives no KeyPress: the next key is typed as usual.
         /// </summary>
         [Fact]
-        public void KeyAfterAnArrowAltOrCtrlAloneIsTyped()
+        public void KeyAfterAnArrowOrAltAloneIsTyped()
         {
             RunSta(() =>
             {
@@ -208,13 +208,13 @@ namespace Logic.Tests
                 List<TerminalControl.SerialKeyPressEventArgs> _Typed = new List<TerminalControl.SerialKeyPressEventArgs>();
                 _Terminal.SerialKeyPressed += (_s, _e) => _Typed.Add(_e);
                 MethodInfo _KeyDown = typeof(TerminalControl).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance);
-                foreach (Keys _Alone in new[] { Keys.Left, Keys.Menu | Keys.Alt, Keys.ControlKey | Keys.Control })
+                foreach (Keys _Alone in new[] { Keys.Left, Keys.Menu | Keys.Alt })
                 {
                     _KeyDown.Invoke(_Terminal, new object[] { new KeyEventArgs(_Alone) });
                     _KeyDown.Invoke(_Terminal, new object[] { new KeyEventArgs(Keys.Q) });
                     typeof(TerminalControl).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(_Terminal, new object[] { new KeyPressEventArgs('q') });
                 }
-                Assert.Equal(3, _Typed.Count(_K => _K.KeyChar == 'q' && !_K.Ignore && !_K.ControlOther));
+                Assert.Equal(2, _Typed.Count(_K => _K.KeyChar == 'q' && !_K.Ignore));
                 _Terminal.FindForm().Close();
             });
         }

@@ -2,7 +2,6 @@
 // through WinUInative.SerialCommunication on .NET as the Eto program uses it.
 using System.IO;
 using System.Linq;
-using System.Text;
 using Xunit;
 
 namespace WinUInative.Tests
@@ -12,9 +11,8 @@ namespace WinUInative.Tests
         [Fact]
         public void UploadProgram_TT8_LoadsTheSRecords()
         {
-            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             using (DeviceStandIn _Device = new DeviceStandIn("--password", "secret"))
-            using (SerialCommunication _Serial = new SerialCommunication(_Device.Port) { iEncoding = Encoding.GetEncoding("windows-1250") })
+            using (SerialCommunication _Serial = new SerialCommunication(_Device.Port))
             {
                 string[] _Records = Enumerable.Range(0, 40).Select(_I => string.Format("S113{0:X4}", _I * 16) + new string('A', 32) + "00").ToArray();
                 string _Path = Path.Combine(_Device.Folder, "prog.ahx");
@@ -22,6 +20,7 @@ namespace WinUInative.Tests
 
                 DeviceHelper _Helper = new DeviceHelper(_Serial);
                 Assert.True(_Helper.EnterPicoDos("secret"));
+                Assert.Equal(DeviceHelper.States.Pico, _Helper.GetCurrentState());
                 Assert.True(_Helper.UploadProgram_TT8(_Path));
                 Assert.Equal(_Records, File.ReadAllLines(Path.Combine(_Device.Folder, "srec.txt")));
             }

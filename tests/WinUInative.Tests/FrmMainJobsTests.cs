@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -180,7 +181,9 @@ namespace WinUInative.Tests
             string _Time = _Eto.Run(() => Field<Label>(_Form, "lblStatus_Time").Text);
             _Eto.WaitFor(() => Field<Label>(_Form, "lblStatus_Time").Text, _T => _T != _Time);
 
-            // Keys typed go to the instrument, its echo and answer show; Ctrl+C is sent as such.
+            // Keys typed go to the instrument, its echo and answer show (also after an arrow or a
+            // page key, which send nothing); Ctrl+C is sent as such.
+            _Eto.Run(() => { Eto.Mac.Platform.TypeKey(Terminal(_Form), Keys.Left); Eto.Mac.Platform.TypeKey(Terminal(_Form), Keys.PageDown); });
             Type(_Form, "q");
             WaitForText(_Form, _T => _T.EndsWith("q\nPassword: "));
             _Eto.Run(() => Eto.Mac.Platform.TypeKey(Terminal(_Form), Keys.Control | Keys.C, 'c'));
@@ -189,6 +192,15 @@ namespace WinUInative.Tests
             _Eto.TakeShown();
             _Eto.Run(() => EtoPlatformFixture.MenuItem(_Form, "About").PerformClick());
             Assert.Contains(_Eto.TakeShown(), _S => _S.StartsWith("About: ") && _S.Contains("Instrument Config: CTD7\r\nInstrument S/N: SN777"));
+        }
+
+        [Fact]
+        public void Start_WithASettingsFileItCannotRead_StillShowsTheInstrument()
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(SettingsPath));
+            File.WriteAllText(SettingsPath, "not settings");
+            frmMain _Form = StartWithDevice();
+            Assert.EndsWith(PROMPT, _Eto.Run(() => Terminal(_Form).Text));
         }
 
         [Fact]
@@ -219,13 +231,24 @@ namespace WinUInative.Tests
             Execute(_Form, "cmdPaste");
             WaitForText(_Form, _T => _T == "xyz");
 
-            // Paste Date opens the date and time window; Paste and Close sends its date with a CR.
-            Execute(_Form, "cmdPasteDate");
-            frmDateTime _DateTime = _Eto.WaitForWindow<frmDateTime>();
-            _Eto.WaitFor(() => Field<TextBox>(Field<TimePicker>(_DateTime, "tmpTime"), "txtHeader").Text, _T => _T.Length == 8);
-            _Eto.Run(() => Field<Button>(_DateTime, "btnPasteAndClose").PerformClick());
+            // Paste Date opens the date and time window; Paste and Close sends its date with a CR,
+            // as MM/dd/yyyy whatever separators the PC's culture writes.
+            CultureInfo _Culture = _Eto.Run(() => CultureInfo.CurrentCulture);
+            _Eto.Run(() => CultureInfo.CurrentCulture = new CultureInfo("de-DE"));
+            frmDateTime _DateTime;
+            try
+            {
+                Execute(_Form, "cmdPasteDate");
+                _DateTime = _Eto.WaitForWindow<frmDateTime>();
+                _Eto.WaitFor(() => Field<TextBox>(Field<TimePicker>(_DateTime, "tmpTime"), "txtHeader").Text, _T => _T.Length == 8);
+                _Eto.Run(() => Field<Button>(_DateTime, "btnPasteAndClose").PerformClick());
+            }
+            finally
+            {
+                _Eto.Run(() => CultureInfo.CurrentCulture = _Culture);
+            }
             string _Sent = WaitForText(_Form, _T => _T.EndsWith(PROMPT));
-            Assert.Matches(@"^xyz" + DateTime.Now.ToString("MM/dd/yyyy") + @" \d\d:\d\d:\d\d\n", _Sent);
+            Assert.Matches(@"^xyz" + DateTime.Now.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture) + @" \d\d:\d\d:\d\d\n", _Sent);
             Assert.DoesNotContain(_DateTime, _Eto.Run(() => Application.Instance.Windows.ToArray()));
         }
 
@@ -253,6 +276,19 @@ namespace WinUInative.Tests
             WaitForText(_Form, _T => _T.EndsWith("Password: "));
             Execute(_Form, "cmdEndCapture");
             Assert.Equal("q\nPassword: ", File.ReadAllText(_Capture));
+
+            // A capture whose folder went away goes on in a copy of the session log.
+            string _Lost = Path.Combine(_Device.Folder, "gone", "lost.txt");
+            Directory.CreateDirectory(Path.GetDirectoryName(_Lost));
+            StartCapture(_Form, _Lost, 1);
+            Directory.Delete(Path.GetDirectoryName(_Lost));
+            _Eto.TakeShown();
+            _Eto.Run(() => Terminal(_Form).SaveCaptures());
+            Assert.Contains(_Eto.TakeShown(), _S => _S.StartsWith("Capture File Error: The path to capture file: \"" + _Lost));
+            string _Restored = _Eto.Run(() => Terminal(_Form).ActiveCaptures.Single());
+            Assert.Contains("CaptureRestore", _Restored);
+            Execute(_Form, "cmdEndCapture");
+            File.Delete(_Restored);
         }
 
         /// <summary>Start Capture: picks choice <paramref name="choice"/> in its dialog, the file dialog answers <paramref name="file"/>.</summary>
@@ -306,7 +342,10 @@ namespace WinUInative.Tests
             ComboBox _Speeds = _Eto.Run(() => (ComboBox)Field<StackLayout>(_Speed, "pnlChoices").Items[0].Control);
             Assert.Equal("115200", _Eto.Run(() => ((ListItem)_Speeds.SelectedValue).Text));
             _Eto.TakeShown();
-            _Eto.Run(() => Field<Button>(_Speed, "btnOK").PerformClick());
+            // With no speed chosen OK does nothing.
+            _Eto.Run(() => { _Speeds.SelectedKey = null; Field<Button>(_Speed, "btnOK").PerformClick(); });
+            Assert.Contains(_Speed, _Eto.Run(() => Application.Instance.Windows.ToArray()));
+            _Eto.Run(() => { _Speeds.SelectedKey = "n115200"; Field<Button>(_Speed, "btnOK").PerformClick(); });
 
             List<string> _Shown = new List<string>();
             _Eto.WaitFor(() => { _Shown.AddRange(_Eto.TakeShown()); return _Shown; }, _S => _S.Contains("Firmware Update: Update complete."), TimeSpan.FromSeconds(60));

@@ -64,6 +64,13 @@ namespace WinUInative.Tests
         }
 
         [Fact]
+        public void CheckForUpdates_IndexSentWithoutItsLength_IsReadWhole()
+        {
+            string _Index = File.ReadAllText(Path.Combine(_Server.Folder, "TorsaNexinal_Index_LIN.txt"));
+            CheckForUpdates(UpdateServerFixture.ServeOnceWithoutLength(_Index), "Update found.", DialogResult.No);
+        }
+
+        [Fact]
         public void CheckForUpdates_ServerNotAnswering_SaysCheckFailed()
         {
             CheckForUpdates(string.Format("http://127.0.0.1:{0}/", UpdateServerFixture.FreePort()), "Unable to check for updates.");

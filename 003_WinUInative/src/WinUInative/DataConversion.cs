@@ -59,7 +59,7 @@ namespace WinUInative
         {
             // string counts as a leaf here so it is listed as a field; FlipEndian leaves it out so
             // text is never reversed.
-            Type[] KnownPrimitives = { typeof(Byte), typeof(short), typeof(int), typeof(Int64), typeof(Single), typeof(Double), typeof(string), typeof(UInt16), typeof(uint), typeof(UInt64) };
+            Type[] KnownPrimitives = { typeof(Byte), typeof(short), typeof(int), typeof(Int64), typeof(Single), typeof(Double), typeof(string), typeof(UInt16), typeof(uint), typeof(UInt64), typeof(bool), typeof(char), typeof(sbyte) };
             // Static fields are skipped because they take no part in the marshalled layout.
             var Fields = _Type.GetFields().Where(_W => !_W.IsStatic).ToArray();
 
@@ -159,8 +159,8 @@ namespace WinUInative
             byte a = (byte)(val / 256);
             byte b = (byte)(val % 256);
 
-            // The flip depends on the machine byte order, not just on Endian.
-            bool flip = (BitConverter.IsLittleEndian == (Endian == Endian.Little)) ? false : true;
+            // The array is big-endian on every machine, so only little-endian needs the flip.
+            bool flip = Endian == Endian.Little;
             var newarr = new byte[] { a, b };
             if (flip)
             {
@@ -174,8 +174,7 @@ namespace WinUInative
         /// </summary>
         public static void FlipEndian(byte[] _Data, int _Offset = 0, int? _Length = null)
         {
-            // A nonzero offset with no length runs past the end of the array and throws.
-            Array.Reverse(_Data, _Offset, _Length ?? _Data.Length);
+            Array.Reverse(_Data, _Offset, _Length ?? _Data.Length - _Offset);
         }
 
         /// <summary>
@@ -627,16 +626,13 @@ namespace WinUInative
             StringBuilder Builder = new StringBuilder(Result.Length * 2);
             // An empty name throws here because Result[0] does not exist.
             Builder.Append(Result[0]);
-            // E.g. "ICPValue" becomes "ICP Value", since the space goes after the last capital of
+            // E.g. "ICPValue" becomes "ICP Value", since the space goes before the last capital of
             // a run that is followed by a lowercase letter.
             for (int i = 1; i < Result.Length; i++)
             {
                 // See if we are starting a new word
                 if (char.IsUpper(Result[i]) && Result[i - 1] != ' ' && !char.IsUpper(Result[i - 1]))
                     Builder.Append(' ');
-
-                // Special code to handle words Like "ITrust"
-                Builder.Append(Result[i]);
 
                 // Old code to handle acronyms like "ICP"
                 if (i > 1
@@ -646,6 +642,8 @@ namespace WinUInative
                 && !char.IsUpper(Result[i + 1]))
                     Builder.Append(' ');
 
+                // Special code to handle words Like "ITrust"
+                Builder.Append(Result[i]);
             }
             Result = Builder.ToString();
 

@@ -222,9 +222,9 @@ namespace WinUInative
             public bool Error { get; internal set; }
 
             /// <summary>
-            /// A TotalBytes of 0 gives infinity or NaN before the cap is applied.
+            /// Capped at 100; an unknown TotalBytes of 0 gives 0.
             /// </summary>
-            public double PercentComplete => Math.Min(100, Convert.ToDouble(TransferedBytes) / Convert.ToDouble(TotalBytes) * 100.0);
+            public double PercentComplete => TotalBytes == 0 ? 0 : Math.Min(100, Convert.ToDouble(TransferedBytes) / Convert.ToDouble(TotalBytes) * 100.0);
 
             public string TotalBytesString => DataConversion.GetLenghtString(TotalBytes);
 
@@ -325,19 +325,20 @@ namespace WinUInative
             string _Response = _Serial.WriteAndRead(String.Empty, _DefaultDelay);
 
             // The order matters because the Asleep patterns include a bare "?", which also appears
-            // in menu prompts. The checks run in this order and the first hit is taken.
+            // in menu prompts, and the Pico and PBM prompts also end in the GUI's ">". The checks
+            // run in this order and the first hit is taken.
             if (CheckState(States.DoNotDisturb, _Response))
                 _CurrentState = States.DoNotDisturb;
             else if (CheckState(States.Asleep, _Response))
                 _CurrentState = States.Asleep;
             else if (CheckState(States.MainMenu, _Response))
                 _CurrentState = States.MainMenu;
-            else if (CheckState(States.GUI, _Response))
-                _CurrentState = States.GUI;
             else if (CheckState(States.Pico, _Response))
                 _CurrentState = States.Pico;
             else if (CheckState(States.PBM, _Response))
                 _CurrentState = States.PBM;
+            else if (CheckState(States.GUI, _Response))
+                _CurrentState = States.GUI;
             
             return _CurrentState;
         }
@@ -487,7 +488,7 @@ namespace WinUInative
         }        
         public bool UploadParameterPack(byte[] _Parameters, SerialCommunication.BaudRates BaudRate = SerialCommunication.BaudRates.n009600)
         {
-            bool _Result = true;
+            bool _Result = false;
             SerialCommunication.BaudRates _OldBaudRate = _Serial.iBaudRate;
             if (ChangeBaudRate(BaudRate))
             {
@@ -744,8 +745,8 @@ namespace WinUInative
                     }
                     catch (Exception) { _FileSize = 0; }
                     byte[] _File = XModemReceiveBytes(_FileSize);
-                    // A failed transfer writes no file but still returns true. Only a command
-                    // error reported by the device makes this false.
+                    // A failed transfer writes no file and returns false, as does a command error
+                    // reported by the device.
                     if (_File != null)
                     {
                         using (FileStream fs = new FileStream(FileName, FileMode.Create, FileAccess.Write))
@@ -754,6 +755,8 @@ namespace WinUInative
                             fs.Flush();
                         }
                     }
+                    else
+                        _Result = false;
                 }
 
                 Thread.Sleep(1000);
@@ -1085,7 +1088,7 @@ namespace WinUInative
         public bool SendCurrentTime(States? _ExpectedResponse = null, int? ResponseDelay = null)
         {
             bool _Result = true;
-            string _Current = DateTime.Now.ToString(@"MM/dd/yyyy HH:mm:ss");
+            string _Current = DateTime.Now.ToString(@"MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
             string _Response = _Serial.WriteAndRead(_Current, ResponseDelay.HasValue ? ResponseDelay.Value : 2000);
             if (_ExpectedResponse.HasValue)
                 _Result = CheckState(_ExpectedResponse.Value, _Response);

@@ -103,7 +103,7 @@ namespace WinUInative
                 }
             }
 
-            string fromCLAN = Addresses.FirstOrDefault(_W => !_W.StartsWith("169.254.1.1") && !_W.StartsWith("127.0.0.1"));
+            string fromCLAN = Addresses.FirstOrDefault(_W => !_W.StartsWith("169.254.") && !_W.StartsWith("127.0.0.1"));
 
             if (!string.IsNullOrEmpty(fromCLAN))
             {
@@ -149,7 +149,7 @@ namespace WinUInative
             try
             {
                 await Connection.StartAsync();
-                await StartAsHost(ConnectionNumber);
+                if (!await StartAsHost(ConnectionNumber)) throw new Exception("startAsHost failed");
             }
             catch (Exception)
             {
@@ -177,6 +177,7 @@ namespace WinUInative
             {
                 BroadcastMessageIndex = 0;
 
+                _MessageStorage?.StopRead();
                 _MessageStorage = new MessageStorage();
                 _MessageStorage.MessageRead += _MessageStorage_MessageRead;
                 _MessageStorage.StartRead();
@@ -198,9 +199,9 @@ namespace WinUInative
             try
             {
                 await Connection.StartAsync();
-                await StartAsClient(HostId);
+                if (!await StartAsClient(HostId)) throw new Exception("startAsClient failed");
             }
-            catch (System.Net.Http.HttpRequestException)
+            catch (Exception)
             {
                 UserId = null;
                 ConnectionStatus = ConnectionTypes.Disconnected;
@@ -450,7 +451,7 @@ namespace WinUInative
             {
                 _StopFlag = false;
 
-                Thread _Thread = new Thread(new ThreadStart(StartReading));
+                Thread _Thread = new Thread(new ThreadStart(StartReading)) { IsBackground = true };
                 _Thread.Start();
             }
 

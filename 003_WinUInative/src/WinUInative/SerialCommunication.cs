@@ -48,7 +48,7 @@ namespace WinUInative
         }
 
         [DefaultValue(typeof(Encoding), "windows-1250")]
-        public Encoding iEncoding { get; set; }
+        public Encoding iEncoding { get; set; } = CodePagesEncodingProvider.Instance.GetEncoding(1250);
 
         private bool _SuppressDataReceived = false;
         private string _ReturnMessage = null;
@@ -290,27 +290,27 @@ namespace WinUInative
             string _ReturnValue = null;
 
             _WriteAndRead = true;
+            int _OldDelay = this.ResponseDelay;
 
             try
             {
-                int _OldDelay = this.ResponseDelay;
-
                 if (ResponseDelay != null)
                     this.ResponseDelay = ResponseDelay.Value;
 
                 CheckPortStatus();
 
+                // Set before the write, so that a quick reply is not missed.
+                _WaitingForResponse = true;
                 iPort.Write(Message + (AppendLineFeed ? LineFeed : string.Empty));
 
                 _ReturnValue = WaitForResponse() ? _ReturnMessage : "Serial Error";
-
-                this.ResponseDelay = _OldDelay;
             }
             catch (Exception)
             {
                 _ReturnValue = "Serial Error";
             }
 
+            this.ResponseDelay = _OldDelay;
             _WriteAndRead = false;
             return _ReturnValue;
         }
@@ -338,26 +338,25 @@ namespace WinUInative
         {
             _ReturnBytes = new byte[ResponseSize];
             _WriteAndReadBytes = true;
+            int _OldDelay = this.ResponseDelay;
 
             try
             {
-                int _OldDelay = this.ResponseDelay;
-
                 if (ResponseDelay != null)
                     this.ResponseDelay = ResponseDelay.Value;
 
                 CheckPortStatus();
 
+                _WaitingForResponse = true;
                 iPort.Write(Bytes, 0, Bytes.Length);
 
                 WaitForResponse();
-
-                this.ResponseDelay = _OldDelay;
             }
             catch (Exception)
             {
             }
 
+            this.ResponseDelay = _OldDelay;
             _WriteAndReadBytes = false;
             return _ReturnBytes;
         }
@@ -365,7 +364,6 @@ namespace WinUInative
         //Wait until serial data received
         private bool WaitForResponse()
         {
-            _WaitingForResponse = true;
             _SuppressDataReceived = true;
 
             // The timeout is 5 s plus the response delay, e.g. 5020 ms with the default 20.
@@ -451,8 +449,6 @@ namespace WinUInative
 
                         iPort.Read(_Bytes, 0, _Bytes.Length);
 
-                        // iEncoding has no value set by either constructor, so it must be assigned
-                        // before text is received, otherwise the catch marks the read as failed.
                         string _ReturnValue = iEncoding.GetString(_Bytes);
                         _ReturnMessage = _ReturnValue;
                     }

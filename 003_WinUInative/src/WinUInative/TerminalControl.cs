@@ -58,6 +58,7 @@ namespace WinUInative
             { Eto.Forms.Keys.Enter, new char[] {'\u0002'} },
             { Eto.Forms.Keys.Escape, new char[] {'\u0003' } },
             { Eto.Forms.Keys.Backspace, new char[] { (char)'\u0008' } },
+            { Eto.Forms.Keys.Tab, new char[] { '\t' } },
             { Eto.Forms.Keys.Space, new char[] { ' ' } },
 
             { Eto.Forms.Keys.A, new char[]{ 'a', 'A' } },
@@ -284,6 +285,12 @@ namespace WinUInative
                     }
                     catch (Exception _Ex)
                     {
+                        //The stored settings could not be applied; the instrument's output is still shown
+                        if (_Serial != null)
+                        {
+                            _Serial.MessageReceived -= _Serial_MessageReceived;
+                            _Serial.MessageReceived += _Serial_MessageReceived;
+                        }
                     }
                 }
                 else
@@ -364,7 +371,8 @@ namespace WinUInative
         {
             try
             {
-                foreach (KeyValuePair<string, StringBuilder> kvpCapture in _Captures)
+                //A copy is walked: a capture that can't be written is replaced by its restore file
+                foreach (KeyValuePair<string, StringBuilder> kvpCapture in _Captures.ToList())
                 {
                     if (_Remove)
                     {
@@ -404,7 +412,7 @@ namespace WinUInative
         }
         public void SaveCaptures()
         {
-            foreach (KeyValuePair<string, StringBuilder> kvpCapture in _Captures)
+            foreach (KeyValuePair<string, StringBuilder> kvpCapture in _Captures.ToList())
                 SaveCapture(kvpCapture.Key, kvpCapture.Value);
         }
         #endregion
@@ -750,9 +758,13 @@ namespace WinUInative
         #region Dispose
         protected override void Dispose(bool disposing)
         {
-            SaveLog();
-            foreach (string sCaptureFilePath in ActiveCaptures)
-                StopCapture(sCaptureFilePath);
+            //The log and the captures exist once the control was loaded
+            if (_sbLog != null)
+            {
+                SaveLog();
+                foreach (string sCaptureFilePath in ActiveCaptures)
+                    StopCapture(sCaptureFilePath);
+            }
 
             base.Dispose(disposing);
         }
@@ -808,16 +820,19 @@ namespace WinUInative
             else if (e.KeyData == Eto.Forms.Keys.PageDown)
             {
                 e.Handled = false;
-                _PageUp = true;
+                _PageDown = true;
+                OnKeyPress(new Eto.Forms.KeyEventArgs(0, Eto.Forms.KeyEventType.KeyDown));
             }
             else if (e.KeyData == Eto.Forms.Keys.PageUp)
             {
                 e.Handled = false;
-                _PageDown = true;
+                _PageUp = true;
+                OnKeyPress(new Eto.Forms.KeyEventArgs(0, Eto.Forms.KeyEventType.KeyDown));
             }
             else if (e.Alt || e.KeyData == Eto.Forms.Keys.Left || e.KeyData == Eto.Forms.Keys.Right)
             {
                 _Ignore = true;
+                OnKeyPress(new Eto.Forms.KeyEventArgs(0, Eto.Forms.KeyEventType.KeyDown));
             }
             else if (e.Key == Eto.Forms.Keys.Backspace)
             {
@@ -827,7 +842,7 @@ namespace WinUInative
             else if (e.Key == Eto.Forms.Keys.Tab)
             {
                 _Tab = true;
-                OnKeyPress(new Eto.Forms.KeyEventArgs(0, Eto.Forms.KeyEventType.KeyDown));
+                OnKeyPress(new Eto.Forms.KeyEventArgs(Eto.Forms.Keys.Tab, Eto.Forms.KeyEventType.KeyDown));
             }
             else if (e.Key == Eto.Forms.Keys.Enter)
             {

@@ -29,10 +29,12 @@ namespace WinUInative
         public DateTime? Value
         {
             // The getter parses the header text, not the drop-down fields, and always dates the
-            // result today. Any header not in H:M:S form with three integer parts throws here.
+            // result today. A header without the three parts (no time set yet) gives null.
             get 
             {
                 var sVal = txtHeader.Text.Split(":".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                if (sVal.Length < 3)
+                    return null;
                 return new DateTime(DateTime.Today.Year, DateTime.Today.Month, DateTime.Today.Day, Convert.ToInt32(sVal[0]), Convert.ToInt32(sVal[1]), Convert.ToInt32(sVal[2]));
             }
             // The setter assumes a non-null value and only writes the drop-down fields. The header

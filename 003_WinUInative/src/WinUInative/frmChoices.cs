@@ -86,9 +86,11 @@ namespace WinUInative
             {
                 ComboBox _Control = (ComboBox)pnlChoices.Controls.First();
                 // Items are matched on Key, which is Value.ToString(). When two values give the
-                // same string, the first wins. First throws InvalidOperationException when no key
-                // matches.
-                _Selections.Add(((ListItem)(_Control.Items.First(_F => _F.Key == _Control.SelectedKey))).Tag);
+                // same string, the first wins. With no item chosen, OK does nothing.
+                ListItem _Chosen = (ListItem)_Control.Items.FirstOrDefault(_F => _F.Key == _Control.SelectedKey);
+                if (_Chosen == null)
+                    return;
+                _Selections.Add(_Chosen.Tag);
             }
             Result = DialogResult.Ok;
             this.Close();

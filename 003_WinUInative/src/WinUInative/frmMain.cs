@@ -581,10 +581,11 @@ namespace WinUInative
                     {
                         using (Stream _Stream = _WebResponse.GetResponseStream())
                         {
-                            byte[] _ByteData = new byte[_WebResponse.ContentLength];
-                            _Stream.Read(_ByteData, 0, _ByteData.Length);
+                            // Read to its end: the index may come in pieces, or with no length.
+                            MemoryStream _ByteData = new MemoryStream();
+                            _Stream.CopyTo(_ByteData);
                             _Stream.Flush();
-                            _Content = System.Text.Encoding.ASCII.GetString(_ByteData);
+                            _Content = System.Text.Encoding.ASCII.GetString(_ByteData.ToArray());
                         }
                         _WebResponse.Close();
                     }
@@ -624,8 +625,8 @@ namespace WinUInative
                         if (DateTime.Now.Subtract(_Elapsed).TotalMilliseconds > 1000)
                         {
                             bgwSoftwareUpdate.ReportProgress(1, new object[] { "Download", _e.BytesReceived, _e.TotalBytesToReceive });
+                            _Elapsed = DateTime.Now;
                         }
-                        _Elapsed = DateTime.Now;
                     }
                 };
                 _WebClient.DownloadFileCompleted += delegate (object _s, System.ComponentModel.AsyncCompletedEventArgs _e)
@@ -653,6 +654,13 @@ namespace WinUInative
                     _Success = false;
                 }
                 while (!_DownloadDone && DateTime.Now.Subtract(_Elapsed).TotalMilliseconds < _DownloadTimeout) { Thread.Sleep(200); }
+                // A download that stalled is stopped and fails.
+                if (!_DownloadDone)
+                {
+                    _WebClient.CancelAsync();
+                    _Success = false;
+                }
+                _WebClient.Dispose();
 
                 e.Result = new object[] { "Download", _Success, _FilePath, _FileMD5 };
             }
@@ -855,7 +863,7 @@ namespace WinUInative
 
 
             bool _BinUpdate = string.Compare(Path.GetExtension(_FilePath), ".app", true) == 0;
-            bool _MMPUpdate = this.lblStatus_Configuration.Text.ToUpper().Contains("MMP");
+            bool _MMPUpdate = Application.Instance.Invoke(() => this.lblStatus_Configuration.Text).ToUpper().Contains("MMP");
             bool _AHXUpdate = string.Compare(Path.GetExtension(_FilePath), ".ahx", true) == 0;
             if (!_MMPUpdate)
             {
@@ -873,7 +881,7 @@ namespace WinUInative
                 _StartBin = true;
             }
 
-            _DeviceHelper.UploadProgress += delegate (object _s, DeviceHelper.DataTransferEventArgs _e)
+            EventHandler<DeviceHelper.DataTransferEventArgs> _Progress = delegate (object _s, DeviceHelper.DataTransferEventArgs _e)
             {
                 if (_e.Error)
                 {
@@ -884,6 +892,7 @@ namespace WinUInative
                     bgwUpdate.ReportProgress(1, new object[] { true, _e });
                 }
             };
+            _DeviceHelper.UploadProgress += _Progress;
 
             if (_Success)
             {
@@ -896,6 +905,7 @@ namespace WinUInative
                     _Success = _DeviceHelper.UploadProgram_CF2(_FilePath, _BaudRate);
                 }
             }
+            _DeviceHelper.UploadProgress -= _Progress;
 
             if (_Success) { _StartBin = false; }
             if (_MMPUpdate)
@@ -1003,7 +1013,7 @@ namespace WinUInative
             bool _Canceled = false;
             bgwXmodemReceive.ReportProgress(1, new object[] { false, "Initializing..." });
 
-            _DeviceHelper.XModemPacketReceived += delegate (object _s, DeviceHelper.DataTransferEventArgs _e)
+            EventHandler<DeviceHelper.DataTransferEventArgs> _Progress = delegate (object _s, DeviceHelper.DataTransferEventArgs _e)
             {
                 if (_e.Error)
                 {
@@ -1014,7 +1024,9 @@ namespace WinUInative
                     bgwXmodemReceive.ReportProgress(1, new object[] { true, _e });
                 }
             };
+            _DeviceHelper.XModemPacketReceived += _Progress;
             _Success = _DeviceHelper.DownloadXmodemFile(_FilePath);
+            _DeviceHelper.XModemPacketReceived -= _Progress;
 
             bgwXmodemReceive.ReportProgress(1, new object[] { false, "Finalizing..." });
 
@@ -1073,7 +1085,7 @@ namespace WinUInative
             bool _Canceled = false;
             bgwXmodemSend.ReportProgress(1, new object[] { false, "Initializing..." });
 
-            _DeviceHelper.XModemPacketSent += delegate (object _s, DeviceHelper.DataTransferEventArgs _e)
+            EventHandler<DeviceHelper.DataTransferEventArgs> _Progress = delegate (object _s, DeviceHelper.DataTransferEventArgs _e)
             {
                 if (_e.Error)
                 {
@@ -1084,8 +1096,10 @@ namespace WinUInative
                     bgwXmodemSend.ReportProgress(1, new object[] { true, _e });
                 }
             };
+            _DeviceHelper.XModemPacketSent += _Progress;
 
             _Success = _DeviceHelper.UploadXmodemFile(_FilePath);
+            _DeviceHelper.XModemPacketSent -= _Progress;
 
             e.Result = new object[] { _Success, _Canceled };
         }
@@ -1420,11 +1434,11 @@ namespace WinUInative
                 {
                     if (_Remote.ConnectionStatus != RemoteHandler.ConnectionTypes.Client)
                     {
-                        txtTerminal.SendCommand(_e.Value.ToString("MM/dd/yyyy HH:mm:ss"), true);
+                        txtTerminal.SendCommand(_e.Value.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), true);
                     }
                     else
                     {
-                        await _Remote.RelayMessageToHost(_e.Value.ToString("MM/dd/yyyy HH:mm:ss") + _NewLine);
+                        await _Remote.RelayMessageToHost(_e.Value.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + _NewLine);
                     }
                 });
             }

@@ -474,7 +474,8 @@ namespace WinUInative
         /// </summary>
         private bool IsFontMonoSpace(Font _Font)
         {
-            Graphics diGraphics = new Graphics(new Bitmap(16, 16, PixelFormat.Format24bppRgb));
+            Bitmap diBitmap = new Bitmap(16, 16, PixelFormat.Format24bppRgb);
+            Graphics diGraphics = new Graphics(diBitmap);
 
             char[] ldcChars = new char[] { 'i', 'O' };
 
@@ -488,6 +489,8 @@ namespace WinUInative
                     break;
                 }
             }
+            diGraphics.Dispose();
+            diBitmap.Dispose();
 
             return !lbMonoSpace;
         }
