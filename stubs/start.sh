@@ -29,7 +29,7 @@ winui)
     LD_PRELOAD="$TOP/stubs/device/bin/ptyshim.so" "${XVFB[@]}" mono "$TOP/003_WinUInative/src/WinUI/bin/Debug/net48/TorsaNex.exe" "$@"
     ;;
 eto)
-    dotnet "$TOP/001_WinUInativeMac/src/bin/Debug/net10.0/TorsaNex.dll" "$@"
+    dotnet "$TOP/src/WinUInative.Mac/bin/Debug/net10.0/TorsaNex.dll" "$@"
     ;;
 *)
     echo "usage: $0 winui|eto [arguments]" >&2

@@ -16,7 +16,7 @@ class MainClass
 	{
 		try
 		{
-			// the the platform to use
+			// the platform to use
 			new Application(Platforms.Mac64)
 			// run the application
 			.Run(new frmMain(args));
