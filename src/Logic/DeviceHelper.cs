@@ -88,7 +88,7 @@ namespace Logic
         public bool CheckState(States _State, string _TextToCheck)
         {
             // Retrieve a string[] array with the sequences of characters associated with this State
-            string[] _SpecialSequences = ((string[])_StateMapping[_State][0]).Select(_S => _S).ToArray();
+            string[] _SpecialSequences = ((string[])_StateMapping[_State][0]).ToArray();
 
             // Retrieve the [bool] indicating whether the texts must be exactly the same (IsEqualRequired = true)
             // OR whether we should use Regex.IsMatch (IsEqualRequired = false)
@@ -301,9 +301,9 @@ namespace Logic
                 _Serial.WriteAndRead(string.Empty, 200);
                 _Serial.WriteAndRead(string.Empty, 200);
 
-                string _test = _Serial.WriteAndRead(string.Empty, 250);
+                string _Response = _Serial.WriteAndRead(string.Empty, 250);
 
-                _Result = CheckState(States.GUI, _test);
+                _Result = CheckState(States.GUI, _Response);
             }
             return _Result;
         }
@@ -342,15 +342,13 @@ namespace Logic
 
             if (ChangeBaudRate(BaudRate))
             {
-                var _PackOfParameters = _Parameters;
-
                 //Request File Data
                 _Serial.WriteAndRead("rx_parameters", 1300);
 
-                if (_PackOfParameters != null)
+                if (_Parameters != null)
                 {
                     //Upload the Parameter Pack File
-                    _Result = XModemSendBytes(_PackOfParameters) > 0;
+                    _Result = XModemSendBytes(_Parameters) > 0;
                 }
 
                 Thread.Sleep(1000);
@@ -396,10 +394,10 @@ namespace Logic
                 string _Response = _Serial.WriteAndRead(_Password);
 
                 //Validate the response from the instrument
-                string[] _BadResponSeindicators = new string[] { "ncorrect", "otice" };
+                string[] _BadResponseIndicators = new string[] { "ncorrect", "otice" };
                 // The indicators omit their first letter, so either capitalisation of that letter
                 // is caught.
-                foreach (string _BadIndicator in _BadResponSeindicators)
+                foreach (string _BadIndicator in _BadResponseIndicators)
                 {
                     if (_Response.Contains(_BadIndicator))
                     {
@@ -595,10 +593,10 @@ namespace Logic
                 _Serial.WriteAndRead("predeploy", 1300);
 
                 //Download the file
-                var _Bytes2 = XModemReceiveBytes();
-                if (_Bytes2 != null)
+                var _Reception = XModemReceiveBytes();
+                if (_Reception != null)
                 {
-                    _Bytes = _Bytes2;
+                    _Bytes = _Reception;
                 }
                 Thread.Sleep(1000);
 
@@ -634,11 +632,11 @@ namespace Logic
                 _Serial.WriteAndRead(_Offload_Request, 1300);
 
                 //Download the file
-                byte[] _Bytes2 = XModemReceiveBytes();
+                byte[] _Reception = XModemReceiveBytes();
 
-                if (_Bytes2 != null)
+                if (_Reception != null)
                 {
-                    _Bytes = _Bytes2;
+                    _Bytes = _Reception;
                 }
 
                 Thread.Sleep(1000);
@@ -764,9 +762,9 @@ namespace Logic
         public bool UpdateDateTime(DateTime _DateTime)
         {
             bool _Result = true;
-            uint _UIntResult = DataConversion.DateTimeToInt(_DateTime);
+            uint _IntDateTime = DataConversion.DateTimeToInt(_DateTime);
 
-            string _Command = "settime " + _UIntResult.ToString();
+            string _Command = "settime " + _IntDateTime.ToString();
             string _Response = _Serial.WriteAndRead(_Command, 500);
 
             try
@@ -775,7 +773,7 @@ namespace Logic
                 // A missing marker or CR throws and gives false.
                 _Response = _Response.Substring(_Response.IndexOf(@"*~*") + 3);
                 _Response = _Response.Substring(0, _Response.IndexOf("\r"));
-                _Result = Convert.ToUInt32(_Response) == _UIntResult;
+                _Result = Convert.ToUInt32(_Response) == _IntDateTime;
             }
             catch (Exception)
             {
@@ -1079,7 +1077,7 @@ namespace Logic
                     // With an unknown total of 0, the raw count is shown instead of being capped.
                     if(TotalBytes != 0)
                     {
-                        return DataConversion.GetLenghtString(Convert.ToInt32(Math.Min(TotalBytes, TransferedBytes)));
+                        return DataConversion.GetLenghtString(Math.Min(TotalBytes, TransferedBytes));
                     }
                     else
                     {

@@ -421,8 +421,7 @@ namespace Logic
                         byte[] _Response = new byte[iPort.BytesToRead];
                         iPort.Read(_Response, 0, _Response.Length);
 
-                        string _message = iEncoding.GetString(_Response);
-                        this._ReturnMessage = _message;
+                        this._ReturnMessage = iEncoding.GetString(_Response);
                     }
                     this._WaitingForResponse = false;
                 }

@@ -320,7 +320,7 @@ namespace Logic
                     }
 
                     string _StoredCommand = _History[_HistoryPosition].ToString();
-                    SendCommand("" + _StoredCommand);
+                    SendCommand(_StoredCommand);
                     _History[_History.Count - 1].Clear();
 
                     /// We need to update our history buffer as we move through previous commands
@@ -339,7 +339,7 @@ namespace Logic
                     }
 
                     string _StoredCommand = _History[_HistoryPosition].ToString();
-                    SendCommand("" + _StoredCommand);
+                    SendCommand(_StoredCommand);
                     _History[_History.Count - 1].Clear();
 
                     /// We need to update our history buffer as we move through previous commands
@@ -485,7 +485,7 @@ namespace Logic
             bool _bLargeToolBar = false;
             if (_ctls != null)
             {
-                _bLargeToolBar = (_ctls.ImageScalingSize.Width > 16) ? true : false;
+                _bLargeToolBar = _ctls.ImageScalingSize.Width > 16;
             }
 
             if (_IsAfterInstall)
@@ -513,7 +513,7 @@ namespace Logic
                         Settings = _NewSettings,
                         OldSettings = _Settings,
                         Cancel = false,
-                        IgnoreSpeedChange = (((ResultTypes)_Results[0]) == ResultTypes.IgnoreSpeedChange) ? true : false
+                        IgnoreSpeedChange = _Result == ResultTypes.IgnoreSpeedChange
                     };
 
                     SettingsChanged(this, Event);
@@ -570,12 +570,12 @@ namespace Logic
                 WordWrap = _NewSettings.Visual.WordWrap;
 
                 /// Save form settings
-                System.Xml.Serialization.XmlSerializer _Sazon = new System.Xml.Serialization.XmlSerializer(typeof(frmTerminalControlSettings.Settings));
-                using (System.IO.FileStream _fsSazon = new System.IO.FileStream(_SettingsPath, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite))
+                System.Xml.Serialization.XmlSerializer Serializer = new System.Xml.Serialization.XmlSerializer(typeof(frmTerminalControlSettings.Settings));
+                using (System.IO.FileStream _fs = new System.IO.FileStream(_SettingsPath, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite))
                 {
-                    _Sazon.Serialize(_fsSazon, _NewSettings);
+                    Serializer.Serialize(_fs, _NewSettings);
                 }
-                _Sazon = null;
+                Serializer = null;
             }
 
             return _Result;

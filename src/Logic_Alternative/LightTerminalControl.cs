@@ -63,8 +63,6 @@ namespace Logic_Alternative
 
             e.Graphics.TranslateTransform(this.AutoScrollPosition.X, this.AutoScrollPosition.Y);
 
-            Size extents = TextRenderer.MeasureText(Text, this.Font);
-
             int horizontalScrollValue = this.HorizontalScroll.Value;
             int verticalScrollValue = this.VerticalScroll.Value;
 
