@@ -26,7 +26,7 @@ case "$PROGRAM" in
 winui)
     XVFB=()
     [ -n "$DISPLAY" ] || XVFB=(xvfb-run -a -s "-screen 0 1280x1024x24")
-    LD_PRELOAD="$TOP/stubs/device/bin/ptyshim.so" "${XVFB[@]}" mono "$TOP/003_WinUInative/src/WinUI/bin/Debug/net48/TorsaNex.exe" "$@"
+    LD_PRELOAD="$TOP/stubs/device/bin/ptyshim.so" "${XVFB[@]}" mono "$TOP/src/WinUI/bin/Debug/net48/TorsaNex.exe" "$@"
     ;;
 eto)
     dotnet "$TOP/src/WinUInative.Mac/bin/Debug/net10.0/TorsaNex.dll" "$@"
