@@ -1066,7 +1066,7 @@ namespace Logic
             {
                 get
                 {
-                    return DataConversion.GetLenghtString(TotalBytes);
+                    return DataConversion.GetLengthString(TotalBytes);
                 }
             }
 
@@ -1077,11 +1077,11 @@ namespace Logic
                     // With an unknown total of 0, the raw count is shown instead of being capped.
                     if(TotalBytes != 0)
                     {
-                        return DataConversion.GetLenghtString(Math.Min(TotalBytes, TransferedBytes));
+                        return DataConversion.GetLengthString(Math.Min(TotalBytes, TransferedBytes));
                     }
                     else
                     {
-                        return DataConversion.GetLenghtString(TransferedBytes);
+                        return DataConversion.GetLengthString(TransferedBytes);
                     }
                 }
             }

@@ -725,7 +725,7 @@ namespace WinUI
                     _FrmAsync.AutoProgress = false;
                     _FrmAsync.AllowCancel = true;
                     int _PercentComplete = Convert.ToInt32(Math.Floor(((double)_Transferred / (double)_TotalBytes) * 100));
-                    _FrmAsync.Description = string.Format("Downloading {0} of {1}. [{2:0.0}%]", DataConversion.GetLenghtString(_Transferred), DataConversion.GetLenghtString(_TotalBytes), _PercentComplete);
+                    _FrmAsync.Description = string.Format("Downloading {0} of {1}. [{2:0.0}%]", DataConversion.GetLengthString(_Transferred), DataConversion.GetLengthString(_TotalBytes), _PercentComplete);
                     _FrmAsync.Progress = _PercentComplete;
                 }
             }

@@ -75,16 +75,16 @@ namespace WinUInative
                     Type ArrayType = FieldType.GetElementType();
 
                     // Get each array element size
-                    int ArrayLBound = Marshal.SizeOf(ArrayType);
+                    int ElementSize = Marshal.SizeOf(ArrayType);
 
                     // Get the Array Max Size
-                    object SizeConstample = Fields[i].GetCustomAttributes(typeof(MarshalAsAttribute), false)[0];
+                    object MarshalAs = Fields[i].GetCustomAttributes(typeof(MarshalAsAttribute), false)[0];
                     // An array field must carry MarshalAs with SizeConst; without the attribute
                     // the [0] index above throws.
-                    int ArrayUBound = Convert.ToInt32(SizeConstample.GetType().GetField("SizeConst").GetValue(SizeConstample));
+                    int ElementCount = Convert.ToInt32(MarshalAs.GetType().GetField("SizeConst").GetValue(MarshalAs));
 
                     // parse each container item out
-                    for (int x = 0; x < ArrayUBound; x++)
+                    for (int x = 0; x < ElementCount; x++)
                     {
                         // Build a fake struct with the primitive container as a single 'field'
                         string FakeName = string.Format("{0}[{1}]", FieldName, x.ToString());
@@ -101,7 +101,7 @@ namespace WinUInative
                             // Each offset is the running total of earlier sizes, e.g. after an int
                             // and a short the next field starts at 6.
                             int Offset = _List.Sum(_S => _S.Size);
-                            _List.Add(new StructInfo { Name = FakeName, Parent = _Parent, Size = ArrayLBound, FieldType = ArrayType, Offset = Offset });
+                            _List.Add(new StructInfo { Name = FakeName, Parent = _Parent, Size = ElementSize, FieldType = ArrayType, Offset = Offset });
                         }
 
                     }
@@ -156,12 +156,12 @@ namespace WinUInative
         public static byte[] UShortToBytes(UInt16 val, Endian Endian = Endian.Little)
         {
             // High byte first, so this array starts in big-endian order.
-            byte a = (byte)(val / 256);
-            byte b = (byte)(val % 256);
+            byte High = (byte)(val / 256);
+            byte Low = (byte)(val % 256);
 
             // The array is big-endian on every machine, so only little-endian needs the flip.
             bool flip = Endian == Endian.Little;
-            var newarr = new byte[] { a, b };
+            var newarr = new byte[] { High, Low };
             if (flip)
             {
                 FlipEndian(newarr);
@@ -657,7 +657,7 @@ namespace WinUInative
         /// <summary>
         /// e.g. 1536 gives "1.5KB"; values above 1024 GB stay in GB.
         /// </summary>
-        public static string GetLenghtString(long _Length)
+        public static string GetLengthString(long _Length)
         {
             string[] Sizes = { "B", "KB", "MB", "GB" };
             double len = _Length;

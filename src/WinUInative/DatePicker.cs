@@ -147,10 +147,10 @@ namespace WinUInative
         {
             // The field position is converted to screen coordinates because the pop-up is its own
             // top-level window.
-            var loc1 = txtHeader.PointToScreen(txtHeader.Location);
+            var loc = txtHeader.PointToScreen(txtHeader.Location);
 
             // Two pixels of space are left between the field's bottom edge and the pop-up.
-            _DropDown.Location = new Point((int)loc1.X, (int)loc1.Y + txtHeader.Height + 2);
+            _DropDown.Location = new Point((int)loc.X, (int)loc.Y + txtHeader.Height + 2);
             _DropDown.Show();
             _DropDown.BringToFront();
             // Disabling the button while the pop-up is open makes BtnPicker_Click ignore further

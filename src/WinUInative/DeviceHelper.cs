@@ -86,7 +86,7 @@ namespace WinUInative
             public int textAddr;
             public short relFlag;
 
-            internal bool IsApp => typeCode == 24603;
+            internal bool IsApp => typeCode == 0x609B;
 
             internal int TotalBytes => textBytes + dataBytes;
 
@@ -95,7 +95,7 @@ namespace WinUInative
             /// </summary>
             internal int DataStartByte => IsApp ? 36 : 28;
 
-            internal int StartAddress => IsApp ? textAddr : 65536;
+            internal int StartAddress => IsApp ? textAddr : 0x00010000;
 
             internal int TransferSize
             {
@@ -119,13 +119,13 @@ namespace WinUInative
             /// </summary>
             internal int BlockCount => TransferSize % 1024 == 0 ? TransferSize / 1024 : TransferSize / 1024 + 1;
 
-            internal bool AdjustSize => textAddr >= 14942208;
+            internal bool AdjustSize => textAddr >= 0xE40000;
 
             internal byte[] GetBlock(Stream _Stream, int BlockNumber, bool AddHeaders = true)
             {
                 byte[] Block = new byte[1024];
                 for (int i = 0; i < Block.Length; i++)
-                    Block[i] = Convert.ToByte(255);
+                    Block[i] = 0xFF;
 
                 // Block data is read from just past the header, so block 0 starts at
                 // DataStartByte, not at 0. Any bytes beyond TotalBytes keep the 0xFF fill set
@@ -226,12 +226,12 @@ namespace WinUInative
             /// </summary>
             public double PercentComplete => TotalBytes == 0 ? 0 : Math.Min(100, Convert.ToDouble(TransferedBytes) / Convert.ToDouble(TotalBytes) * 100.0);
 
-            public string TotalBytesString => DataConversion.GetLenghtString(TotalBytes);
+            public string TotalBytesString => DataConversion.GetLengthString(TotalBytes);
 
             /// <summary>
             /// When the total is known, the shown count is capped at the total.
             /// </summary>
-            public string TransferedBytesString => DataConversion.GetLenghtString(TotalBytes != 0 ? Convert.ToInt32(Math.Min(TotalBytes, TransferedBytes)) : TransferedBytes);
+            public string TransferedBytesString => DataConversion.GetLengthString(TotalBytes != 0 ? Math.Min(TotalBytes, TransferedBytes) : TransferedBytes);
 
             public DataTransferEventArgs(int TotalBytes, int TransferedBytes)
             {
@@ -274,7 +274,7 @@ namespace WinUInative
         {
             // The patterns are copied, so the escaping below never changes the shared mapping
             // table.
-            string[] _States = ((string[])_StateMapping[_State][0]).Select(_S => _S).ToArray();
+            string[] _States = ((string[])_StateMapping[_State][0]).ToArray();
             bool _AtTheEnd = Convert.ToBoolean(_StateMapping[_State][1]);
 
             string[] _CharsToDeactivate = new string[] { @"\", @".", @",", @"^", @":", @">", @"<", @"=", @"!", @"[", @"]", @"(", @")", @"?", @"*", @"+" };
@@ -841,16 +841,16 @@ namespace WinUInative
                     // The response is four ";"-separated fields, each given as "label - value", in
                     // the order config, serial, firmware and clock. Too few fields throws and is
                     // reported as an error.
-                    string[] _Big = _Response.Split(";".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                    string[] _IndividualResponses = _Response.Split(";".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
 
-                    _Info.Config = _Big[0].Substring(_Big[0].IndexOf(" - ") + 3);
-                    _Info.Serial = _Big[1].Substring(_Big[1].IndexOf(" - ") + 3);
-                    _Info.Firmware = _Big[2].Substring(_Big[2].IndexOf(" - ") + 3);
+                    _Info.Config = _IndividualResponses[0].Substring(_IndividualResponses[0].IndexOf(" - ") + 3);
+                    _Info.Serial = _IndividualResponses[1].Substring(_IndividualResponses[1].IndexOf(" - ") + 3);
+                    _Info.Firmware = _IndividualResponses[2].Substring(_IndividualResponses[2].IndexOf(" - ") + 3);
                     CultureInfo _Format = new CultureInfo("en-US");
                     // The clock is parsed in this fixed month-first pattern, whatever the local
                     // culture.
                     _Format.DateTimeFormat.FullDateTimePattern = @"MM/dd/yyyy HH:mm:ss";
-                    _Info.Clock = DateTime.Parse(_Big[3].Substring(_Big[3].IndexOf(" - ") + 3), _Format);
+                    _Info.Clock = DateTime.Parse(_IndividualResponses[3].Substring(_IndividualResponses[3].IndexOf(" - ") + 3), _Format);
                     _Info.Error = false;
                 }
                 catch (Exception)

@@ -103,11 +103,11 @@ namespace WinUInative
                 }
             }
 
-            string fromCLAN = Addresses.FirstOrDefault(_W => !_W.StartsWith("169.254.") && !_W.StartsWith("127.0.0.1"));
+            string fromLAN = Addresses.FirstOrDefault(_W => !_W.StartsWith("169.254.") && !_W.StartsWith("127.0.0.1"));
 
-            if (!string.IsNullOrEmpty(fromCLAN))
+            if (!string.IsNullOrEmpty(fromLAN))
             {
-                return fromCLAN; //Return a local IP from the LAN
+                return fromLAN; //Return a local IP from the LAN
             }
 
             string fromLoopBack = Addresses.FirstOrDefault(_W => _W.StartsWith("127.0.0.1"));
@@ -364,7 +364,7 @@ namespace WinUInative
         private StatusEventArgs.Messages? GetStatus(string message)
         {
             StatusEventArgs.Messages? _ReturnValue = null;
-            Dictionary<string, StatusEventArgs.Messages> dict = new Dictionary<string, StatusEventArgs.Messages>()
+            Dictionary<string, StatusEventArgs.Messages> _MessageStatus = new Dictionary<string, StatusEventArgs.Messages>()
             {
                 { "Host disconnected.", StatusEventArgs.Messages.HostDisconnected },
                 { "Client disconnected.", StatusEventArgs.Messages.ClientDisconnected },
@@ -377,8 +377,8 @@ namespace WinUInative
                 { "Clear-Text.", StatusEventArgs.Messages.Clear }
             };
 
-            if (dict.ContainsKey(message))
-                _ReturnValue = dict[message];
+            if (_MessageStatus.ContainsKey(message))
+                _ReturnValue = _MessageStatus[message];
 
             return _ReturnValue;
         }

@@ -33,10 +33,6 @@ namespace WinUInative
         [DefaultValue("\r")]
         public string LineFeed { get; set; }
 
-        /// <summary>
-        /// Port settings come from the constructor or Reset; the parameterless constructor leaves
-        /// iPort null, so members that use the port throw until it is set.
-        /// </summary>
         internal bool ProtocolMode = false; //Flag to indicate the data received is part of a protocol session.
 
         public bool IsOpen
@@ -57,6 +53,10 @@ namespace WinUInative
         public event EventHandler<SerialData> MessageReceived;
         public event EventHandler<SerialStreamData> StreamReceived;
 
+        /// <summary>
+        /// Port settings come from the constructor or Reset; the parameterless constructor leaves
+        /// iPort null, so members that use the port throw until it is set.
+        /// </summary>
         public SerialCommunication()
         {
         }
@@ -449,8 +449,7 @@ namespace WinUInative
 
                         iPort.Read(_Bytes, 0, _Bytes.Length);
 
-                        string _ReturnValue = iEncoding.GetString(_Bytes);
-                        _ReturnMessage = _ReturnValue;
+                        _ReturnMessage = iEncoding.GetString(_Bytes);
                     }
 
                     _WaitingForResponse = false; //Response was received, Stop Stall!

@@ -37,7 +37,7 @@ namespace WinUInative
         #endregion
 
         #region Unprintable Characters
-        private char[] _Unprintable = new byte[] { (byte)0 }.Select(_S => (char)_S).ToArray();
+        private char[] _Unprintable = new byte[] { 0 }.Select(_S => (char)_S).ToArray();
         #endregion
 
         #region Modifiers
@@ -57,7 +57,7 @@ namespace WinUInative
         {
             { Eto.Forms.Keys.Enter, new char[] {'\u0002'} },
             { Eto.Forms.Keys.Escape, new char[] {'\u0003' } },
-            { Eto.Forms.Keys.Backspace, new char[] { (char)'\u0008' } },
+            { Eto.Forms.Keys.Backspace, new char[] { '\u0008' } },
             { Eto.Forms.Keys.Tab, new char[] { '\t' } },
             { Eto.Forms.Keys.Space, new char[] { ' ' } },
 
@@ -564,7 +564,7 @@ namespace WinUInative
                     Settings = Settings,
                     OldSettings = OldSettings,
                     Cancel = false,
-                    IgnoreSpeedChange = (frmTerminalControlSettings.ResultTypes)oResults[0] == frmTerminalControlSettings.ResultTypes.IgnoreSpeedChange
+                    IgnoreSpeedChange = Result == frmTerminalControlSettings.ResultTypes.IgnoreSpeedChange
                 };
                 SettingsChanged(this, oea);
 
@@ -741,7 +741,7 @@ namespace WinUInative
         {
             base.OnLoad(e);
 
-            _Captures = new Dictionary<string, StringBuilder>(); ;
+            _Captures = new Dictionary<string, StringBuilder>();
             _SessionCaptures = new List<string>();
             _sbLog = new StringBuilder();
             _History = new List<StringBuilder>() { new StringBuilder() };
@@ -789,7 +789,7 @@ namespace WinUInative
             if (e.KeyData == (Eto.Forms.Keys.Control | Eto.Forms.Keys.C))
             {
                 _ControlC = true;
-                OnKeyPress(new Eto.Forms.KeyEventArgs(0, Eto.Forms.KeyEventType.KeyDown));
+                OnKeyPress(new Eto.Forms.KeyEventArgs(Eto.Forms.Keys.None, Eto.Forms.KeyEventType.KeyDown));
             }
             else if (e.KeyData.HasFlag(Eto.Forms.Keys.Control) && !new Eto.Forms.Keys[] { Eto.Forms.Keys.RightControl, Eto.Forms.Keys.LeftControl }.Contains(e.Key))
             {
@@ -806,7 +806,7 @@ namespace WinUInative
                 if (EnableHistory)
                 {
                     _Down = true;
-                    OnKeyPress(new Eto.Forms.KeyEventArgs(0, Eto.Forms.KeyEventType.KeyDown));
+                    OnKeyPress(new Eto.Forms.KeyEventArgs(Eto.Forms.Keys.None, Eto.Forms.KeyEventType.KeyDown));
                 }
             }
             else if (e.KeyData == Eto.Forms.Keys.Up)
@@ -814,25 +814,25 @@ namespace WinUInative
                 if (EnableHistory)
                 {
                     _Up = true;
-                    OnKeyPress(new Eto.Forms.KeyEventArgs(0, Eto.Forms.KeyEventType.KeyDown));
+                    OnKeyPress(new Eto.Forms.KeyEventArgs(Eto.Forms.Keys.None, Eto.Forms.KeyEventType.KeyDown));
                 }
             }
             else if (e.KeyData == Eto.Forms.Keys.PageDown)
             {
                 e.Handled = false;
                 _PageDown = true;
-                OnKeyPress(new Eto.Forms.KeyEventArgs(0, Eto.Forms.KeyEventType.KeyDown));
+                OnKeyPress(new Eto.Forms.KeyEventArgs(Eto.Forms.Keys.None, Eto.Forms.KeyEventType.KeyDown));
             }
             else if (e.KeyData == Eto.Forms.Keys.PageUp)
             {
                 e.Handled = false;
                 _PageUp = true;
-                OnKeyPress(new Eto.Forms.KeyEventArgs(0, Eto.Forms.KeyEventType.KeyDown));
+                OnKeyPress(new Eto.Forms.KeyEventArgs(Eto.Forms.Keys.None, Eto.Forms.KeyEventType.KeyDown));
             }
             else if (e.Alt || e.KeyData == Eto.Forms.Keys.Left || e.KeyData == Eto.Forms.Keys.Right)
             {
                 _Ignore = true;
-                OnKeyPress(new Eto.Forms.KeyEventArgs(0, Eto.Forms.KeyEventType.KeyDown));
+                OnKeyPress(new Eto.Forms.KeyEventArgs(Eto.Forms.Keys.None, Eto.Forms.KeyEventType.KeyDown));
             }
             else if (e.Key == Eto.Forms.Keys.Backspace)
             {
@@ -847,7 +847,7 @@ namespace WinUInative
             else if (e.Key == Eto.Forms.Keys.Enter)
             {
                 _Enter = true;
-                OnKeyPress(new Eto.Forms.KeyEventArgs(0, Eto.Forms.KeyEventType.KeyDown));
+                OnKeyPress(new Eto.Forms.KeyEventArgs(Eto.Forms.Keys.None, Eto.Forms.KeyEventType.KeyDown));
             }
             else
                 OnKeyPress(new Eto.Forms.KeyEventArgs(e.Key, Eto.Forms.KeyEventType.KeyDown));
@@ -911,7 +911,7 @@ namespace WinUInative
                         UpdateHistory(_Char);
                 }
                 #endregion
-                #region Eto.Forms.Keys
+                #region Keys
                 else if (_ControlC)
                     SendCommand(Encoding.ASCII.GetString(new byte[] { 0x03 }), false);
                 else if (_ControlOther)

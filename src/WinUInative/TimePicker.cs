@@ -448,8 +448,7 @@ namespace WinUInative
             _DropDown = new TimePickerDropDown();
 
             btnPicker.Width = 22;
-            const string path = "WinUInative.Resources.Time_16.png";
-            btnPicker.Image = Bitmap.FromResource(path);
+            btnPicker.Image = Bitmap.FromResource("WinUInative.Resources.Time_16.png");
 
             btnPicker.Click += BtnPicker_Click;
 

@@ -645,7 +645,7 @@ namespace WinUInative
                     Thread.Sleep(1000);
                     Directory.CreateDirectory(_UpdateDirectory);
 
-                    _FilePath = Path.Combine(_UpdateDirectory, string.Format("Release.upd"));
+                    _FilePath = Path.Combine(_UpdateDirectory, "Release.upd");
                     _WebClient.DownloadFileAsync(new Uri(_FileUrl), _FilePath);
                 }
                 catch (System.Net.WebException)
@@ -710,7 +710,7 @@ namespace WinUInative
                 long _TotalBytes = (long)((object[])e.UserState)[2];
                 if (_TransferedBytes == -1)
                 {
-                    _FrmAsync.Description = string.Format("Downloading update...");
+                    _FrmAsync.Description = "Downloading update...";
                 }
                 else
                 {
@@ -718,8 +718,8 @@ namespace WinUInative
                     _FrmAsync.AllowCancel = true;
                     int _Percent = Convert.ToInt32(Math.Floor((double)_TransferedBytes / _TotalBytes * 100));
                     _FrmAsync.Description = string.Format("Downloading {0} of {1}. [{2:0.0}%]",
-                        DataConversion.GetLenghtString(_TransferedBytes),
-                        DataConversion.GetLenghtString(_TotalBytes),
+                        DataConversion.GetLengthString(_TransferedBytes),
+                        DataConversion.GetLengthString(_TotalBytes),
                         _Percent);
                     _FrmAsync.Progress = _Percent;
                 }
@@ -859,17 +859,17 @@ namespace WinUInative
             string _FilePath = (string)((object[])e.Argument)[1];
             SerialCommunication.BaudRates _BaudRate = (SerialCommunication.BaudRates)((object[])e.Argument)[2];
             bool _Success = true;
-            bool _StartBin = false;
+            bool _IsInPicoDos = false;
 
 
-            bool _BinUpdate = string.Compare(Path.GetExtension(_FilePath), ".app", true) == 0;
+            bool _IsApp = string.Compare(Path.GetExtension(_FilePath), ".app", true) == 0;
             bool _MMPUpdate = Application.Instance.Invoke(() => this.lblStatus_Configuration.Text).ToUpper().Contains("MMP");
             bool _AHXUpdate = string.Compare(Path.GetExtension(_FilePath), ".ahx", true) == 0;
             if (!_MMPUpdate)
             {
                 _MMPUpdate = Path.GetFileName(_FilePath).ToUpper().Contains("MMP");
             }
-            if (_BinUpdate) { _MMPUpdate = false; }
+            if (_IsApp) { _MMPUpdate = false; }
 
 
             bgwUpdate.ReportProgress(1, new object[] { false, "Preparing update." });
@@ -878,7 +878,7 @@ namespace WinUInative
             if (_Success)
             {
                 _Success = _DeviceHelper.EnterPicoDos(_AdminPassword, false);
-                _StartBin = true;
+                _IsInPicoDos = true;
             }
 
             EventHandler<DeviceHelper.DataTransferEventArgs> _Progress = delegate (object _s, DeviceHelper.DataTransferEventArgs _e)
@@ -907,18 +907,17 @@ namespace WinUInative
             }
             _DeviceHelper.UploadProgress -= _Progress;
 
-            if (_Success) { _StartBin = false; }
+            if (_Success) { _IsInPicoDos = false; }
             if (_MMPUpdate)
             {
                 if (_Success)
                 {
                     bgwUpdate.ReportProgress(1, new object[] { false, "Formatting and saving..." });
-                    bool _SendSSucces;
-                    _Success = _SendSSucces = _DeviceHelper.SendS(DeviceHelper.States.Pico, 30000);
+                    _Success = _DeviceHelper.SendS(DeviceHelper.States.Pico, 30000);
                 }
             }
 
-            e.Result = new object[] { _Success, _StartBin, _BinUpdate, _MMPUpdate, _AHXUpdate };
+            e.Result = new object[] { _Success, _IsInPicoDos, _IsApp, _MMPUpdate, _AHXUpdate };
         }
 
         private void BgwUpdate_ProgressChanged(object sender, System.ComponentModel.ProgressChangedEventArgs e)
@@ -942,7 +941,7 @@ namespace WinUInative
         private void BgwUpdate_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
             bool _Success = (bool)((object[])e.Result)[0];
-            bool _StartBin = (bool)((object[])e.Result)[1];
+            bool _IsInPicoDos = (bool)((object[])e.Result)[1];
 
             if (_FrmAsync != null) { _FrmAsync.Close(); }
             ControlHelper.RunCodeWithDelay(250, () =>
@@ -955,13 +954,13 @@ namespace WinUInative
 
             if (_Success)
             {
-                bool _BinUpdate = (bool)((object[])e.Result)[2];
+                bool _IsApp = (bool)((object[])e.Result)[2];
                 bool _MMPUpdate = (bool)((object[])e.Result)[3];
                 bool _AHXUpdate = (bool)((object[])e.Result)[4];
-                bool _PlainUpdate = !_AHXUpdate && !_BinUpdate && !_MMPUpdate;
+                bool _PlainUpdate = !_AHXUpdate && !_IsApp && !_MMPUpdate;
 
                 string _Message;
-                if (_BinUpdate)
+                if (_IsApp)
                 {
                     _Message = "Update complete. The system will now restart.";
                 }
@@ -984,7 +983,7 @@ namespace WinUInative
 
                 MessageBox.Show(this, _Message, "Firmware Update", MessageBoxButtons.OK, MessageBoxType.Information);
 
-                if (_BinUpdate || _PlainUpdate)
+                if (_IsApp || _PlainUpdate)
                 {
                     _DeviceHelper.SendG();
                 }
@@ -993,9 +992,9 @@ namespace WinUInative
                     _DeviceHelper.SendAutoExec();
                 }
             }
-            else if (_StartBin)
+            else if (_IsInPicoDos)
             {
-                string _Message = string.Format("{0}", "Unable to start update.\nPlease check the administrator password.");
+                string _Message = "Unable to start update.\nPlease check the administrator password.";
                 MessageBox.Show(this, _Message, "Update incomplete", MessageBoxButtons.OK, MessageBoxType.Warning);
             }
             ControlHelper.RunCodeWithDelay(250, () =>
@@ -1114,7 +1113,7 @@ namespace WinUInative
                 DeviceHelper.DataTransferEventArgs _Args = (DeviceHelper.DataTransferEventArgs)((object[])e.UserState)[1];
                 if (_Args.PercentComplete >= 100)
                 {
-                    _FrmAsync.Description = string.Format("Finalizing...");
+                    _FrmAsync.Description = "Finalizing...";
                     _FrmAsync.AutoProgress = true;
                 }
                 else

@@ -60,7 +60,7 @@ namespace WinUInative
             Result = DialogResult.Cancel;
             Close();
         }
-        private void frmChoices_Load(object sender, EventArgs e)
+        private void frmPassword_Load(object sender, EventArgs e)
         {
 
         }

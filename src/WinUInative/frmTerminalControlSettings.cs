@@ -136,13 +136,13 @@ namespace WinUInative
 
             public GeneralSettings() { }
 
-            public GeneralSettings(bool ShowOnStartup, bool UseRentaTorSettings, bool ShowCaptureFolderTypeWarning, bool CheckForUpdatesOnStartup, InstrumentTypes InstrumentTypePrawler)
+            public GeneralSettings(bool ShowOnStartup, bool UseRentaTorSettings, bool ShowCaptureFolderTypeWarning, bool CheckForUpdatesOnStartup, InstrumentTypes InstrumentType)
             {
                 this.ShowOnStartup = ShowOnStartup;
                 this.UseRentaTorSettings = UseRentaTorSettings;
                 this.ShowCaptureFolderTypeWarning = ShowCaptureFolderTypeWarning;
                 this.CheckForUpdatesOnStartup = CheckForUpdatesOnStartup;
-                this.InstrumentType = InstrumentTypePrawler;
+                this.InstrumentType = InstrumentType;
             }
 
         }
@@ -314,7 +314,7 @@ namespace WinUInative
             cboPortName.Items.Clear();
             // Ports are listed in sorted order, so the list does not depend on the order the
             // system reports them.
-            foreach (string lsPN in SerialCommunication.GetSerialPorts().Select(_S => _S).OrderBy(_O => _O))
+            foreach (string lsPN in SerialCommunication.GetSerialPorts().OrderBy(_O => _O))
             {
                 cboPortName.Items.Add(new ListItem() { Text = lsPN });
             }
@@ -403,7 +403,7 @@ namespace WinUInative
         private void BtnFontStyle_Click(object sender, EventArgs e)
         {
             var button = (Button)sender;
-            button.BackgroundColor = button.BackgroundColor == Color.FromRgb(65535) ? Color.FromRgb(16777215) : Color.FromRgb(65535);
+            button.BackgroundColor = button.BackgroundColor == Colors.Aqua ? Colors.White : Colors.Aqua;
             btnSave.Focus();
             SetParameters();
         }
@@ -544,7 +544,7 @@ namespace WinUInative
             _CurrentSettings.Visual.BackColorRGB = txtBackColor.BackgroundColor.ToHex(false);
             _CurrentSettings.Visual.TextColorRGB = txtTextColor.BackgroundColor.ToHex(false);
             if (cboFont.SelectedKey != null)
-                _CurrentSettings.Visual.FontName = cboFont.SelectedKey.ToString();
+                _CurrentSettings.Visual.FontName = cboFont.SelectedKey;
             // A null SelectedKey would throw here. Load always sets a size first.
             _CurrentSettings.Visual.FontSize = Convert.ToInt32(cboFontSize.SelectedKey.ToString());
             // The style keys are compared without regard to case. "Bold/Italic" sets both flags.
@@ -569,7 +569,7 @@ namespace WinUInative
             cboDataBits.Enabled =
             cboStopBits.Enabled =
             cboFlowControl.Enabled = !chkRentaTorSettings.Checked.Value;
-            if (cboPortName.SelectedKey != null) _CurrentSettings.Com.PortName = cboPortName.SelectedKey.ToString();
+            if (cboPortName.SelectedKey != null) _CurrentSettings.Com.PortName = cboPortName.SelectedKey;
             // Convert.ToInt32 on a null key yields 0 rather than throwing, so an empty selection
             // stores 0.
             _CurrentSettings.Com.BaudRate = Convert.ToInt32(cboBaudRate.SelectedKey);
