@@ -37,18 +37,18 @@ namespace WinUI
 				// PN "P" give C:\Apps\M\P\TorsaNex.exe.
 				string ExePath = Path.Combine(Path.Combine(Path.Combine(Context.Parameters["PF"], Product), Company), "TorsaNex.exe");
 				string DesktopDir = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-				string ProgramFilesDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Programs), Product);
+				string ProgramsGroupDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Programs), Product);
 
 				// Existing shortcuts are removed first, so an option left off on reinstall leaves
 				// none behind and a chosen one is rewritten.
 				DeleteShortcut(DesktopDir, Company, false);
-				DeleteShortcut(ProgramFilesDir, Company, true);
+				DeleteShortcut(ProgramsGroupDir, Company, true);
 
 				if (DesktopIcon)
 					CreateShortcut(DesktopDir, Company, ExePath);
 
 				if (ProgramsGroup)
-					CreateShortcut(ProgramFilesDir, Company, ExePath);
+					CreateShortcut(ProgramsGroupDir, Company, ExePath);
 
 				// Launch happens last, after the shortcuts exist. Any failure here is swallowed,
 				// so it never aborts the install.
@@ -87,19 +87,19 @@ namespace WinUI
 
 		#region Private Helper Methods
 
-		private void Launch(string _InstallPath)
+		private void Launch(string _ExePath)
 		{
-			Impersonator I = new Impersonator();
+			Impersonator _Impersonator = new Impersonator();
 			// The program is started under the token from Impersonator, and the previous identity
 			// is restored afterwards, also when the start fails.
-			var X = I.GetToken().Impersonate();
+			var _Context = _Impersonator.GetToken().Impersonate();
 			try
 			{
-				Process.Start(new ProcessStartInfo(_InstallPath, "Install") { WorkingDirectory = Path.GetDirectoryName(_InstallPath) });
+				Process.Start(new ProcessStartInfo(_ExePath, "Install") { WorkingDirectory = Path.GetDirectoryName(_ExePath) });
 			}
 			finally
 			{
-				X.Undo();
+				_Context.Undo();
 			}
 		}
 
@@ -153,7 +153,7 @@ namespace WinUI
 				string Product = Context.Parameters["MN"];
 				string InstallDir = Path.Combine(Path.Combine(Context.Parameters["PF"], Product), Company);
 				string DesktopDir = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-				string ProgramFilesDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Programs), Product);
+				string ProgramsGroupDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Programs), Product);
 
 				//attempt to close all running instances...
 				Process[] RunningApps = Process.GetProcessesByName("TorsaNex");
@@ -174,7 +174,7 @@ namespace WinUI
 				//delete desktop and program group shortcuts
 
 				DeleteShortcut(DesktopDir, Company, false);
-				DeleteShortcut(ProgramFilesDir, Company, true);
+				DeleteShortcut(ProgramsGroupDir, Company, true);
 
 				//delete all files from the installation directory
 				foreach (string Pathname in Directory.GetFiles(InstallDir))

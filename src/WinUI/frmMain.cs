@@ -189,19 +189,19 @@ namespace WinUI
 
                 // check date and time
                bool found = false;
-               string tt= txtTerminal.Text;
+               string _Text= txtTerminal.Text;
                found = false;
 
                 string MatchDateTime = "Main Menu\r\n";
-                if (tt.Contains(MatchDateTime))
+                if (_Text.Contains(MatchDateTime))
                 {
                   try
                   {
-                   string temp = tt.Substring(tt.LastIndexOf(MatchDateTime) + MatchDateTime.Length);
+                   string _DeviceTime = _Text.Substring(_Text.LastIndexOf(MatchDateTime) + MatchDateTime.Length);
 
-                    string[] a = temp.Substring(temp.IndexOf("___\r\n") + 5).Replace("\r\n", string.Empty).Trim().Substring(0, 30).Trim().Split(" ".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                    string[] _TimeArray = _DeviceTime.Substring(_DeviceTime.IndexOf("___\r\n") + 5).Replace("\r\n", string.Empty).Trim().Substring(0, 30).Trim().Split(" ".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
 
-                    DateTime _DateTime = DateTime.Parse(string.Format("{0}-{1}-{2} {3}", a[4], a[1], a[2], a[3])).AddSeconds(2);
+                    DateTime _DateTime = DateTime.Parse(string.Format("{0}-{1}-{2} {3}", _TimeArray[4], _TimeArray[1], _TimeArray[2], _TimeArray[3])).AddSeconds(2);
 
                     lblDate.Text = _DateTime.ToString("MMM/d/yyyy");
                     lblTime.Text = _DateTime.ToString("HH:mm:ss");
@@ -233,15 +233,15 @@ namespace WinUI
                 // check configuration
                 found = false;
                 string MatchConfig = "___________\r\nConfig";
-                if (tt.Contains(MatchConfig))
+                if (_Text.Contains(MatchConfig))
                 {
                   try
                    {
-                    string temp = tt.Substring(tt.LastIndexOf(MatchConfig) + MatchConfig.Length); 
-                    temp = temp.Substring(temp.IndexOf(": ") + 2);
-                    temp = temp.Substring(0, temp.IndexOf(" "));
+                    string _DeviceConfiguration = _Text.Substring(_Text.LastIndexOf(MatchConfig) + MatchConfig.Length); 
+                    _DeviceConfiguration = _DeviceConfiguration.Substring(_DeviceConfiguration.IndexOf(": ") + 2);
+                    _DeviceConfiguration = _DeviceConfiguration.Substring(0, _DeviceConfiguration.IndexOf(" "));
 
-                    lblConfiguration.Text = temp;
+                    lblConfiguration.Text = _DeviceConfiguration;
                      found = true;
                     }
                    catch (Exception) { found = false; }
@@ -260,18 +260,18 @@ namespace WinUI
                 // Check serial number
                 found = false;
                 string MatchSerialNumber = "RentaTor Research Laboratories";
-                if (tt.Contains(MatchSerialNumber))
+                if (_Text.Contains(MatchSerialNumber))
                 {
                   try
                    {
-                    string temp = tt.Substring(tt.LastIndexOf(MatchSerialNumber) + MatchSerialNumber.Length); 
-                    temp = temp.Substring(temp.IndexOf("\r\n") + 2);
-                    temp = temp.Substring(temp.IndexOf("\r\n") + 2);
-                    temp = temp.Substring(0, temp.IndexOf("\r\n")).Replace("S/N:", string.Empty).Trim();
+                    string _DeviceSN = _Text.Substring(_Text.LastIndexOf(MatchSerialNumber) + MatchSerialNumber.Length); 
+                    _DeviceSN = _DeviceSN.Substring(_DeviceSN.IndexOf("\r\n") + 2);
+                    _DeviceSN = _DeviceSN.Substring(_DeviceSN.IndexOf("\r\n") + 2);
+                    _DeviceSN = _DeviceSN.Substring(0, _DeviceSN.IndexOf("\r\n")).Replace("S/N:", string.Empty).Trim();
 
-                    if ( temp.Length < 20)
+                    if ( _DeviceSN.Length < 20)
                      {
-                      lblSerialNumber.Text = temp;
+                      lblSerialNumber.Text = _DeviceSN;
 
                        found = true;
                      }
@@ -501,8 +501,6 @@ namespace WinUI
         {
             SaveFormSettings();
             _Serial.Close();
-
-            ControlHelper.Platform _Plat = ControlHelper.GetPlatform();
         }
 
         #endregion
@@ -542,14 +540,14 @@ namespace WinUI
                 ControlHelper.Platform _Plat = ControlHelper.GetPlatform();
                 string _OS = _Plat == ControlHelper.Platform.Mac ? "_MAC" : _Plat == ControlHelper.Platform.Linux ? "_LINUX" : string.Empty;
 
-                WebRequest _Resquest = WebRequest.Create( _SoftwareUpdateServer + string.Format("TorsaNexinal_Index{0}.txt?NoCache={1}",_OS,Guid.NewGuid().ToString("N")));
-                _Resquest.CachePolicy = new System.Net.Cache.HttpRequestCachePolicy(System.Net.Cache.HttpRequestCacheLevel.NoCacheNoStore);
-                _Resquest.Headers.Add("pragma", "no-cache");
-                _Resquest.Headers.Add("cache-control", "no-cache");
+                WebRequest _Request = WebRequest.Create( _SoftwareUpdateServer + string.Format("TorsaNexinal_Index{0}.txt?NoCache={1}",_OS,Guid.NewGuid().ToString("N")));
+                _Request.CachePolicy = new System.Net.Cache.HttpRequestCachePolicy(System.Net.Cache.HttpRequestCacheLevel.NoCacheNoStore);
+                _Request.Headers.Add("pragma", "no-cache");
+                _Request.Headers.Add("cache-control", "no-cache");
 
                 try
                 {
-                    using (WebResponse _Response = _Resquest.GetResponse())
+                    using (WebResponse _Response = _Request.GetResponse())
                     {
                         using (Stream _ResponseStream = _Response.GetResponseStream())
                         {
@@ -561,7 +559,7 @@ namespace WinUI
                         }
                         _Response.Close();
                     }
-                    _Resquest.Abort();
+                    _Request.Abort();
                 }
                 catch (WebException)
                 {
@@ -639,7 +637,7 @@ namespace WinUI
 
                     Directory.CreateDirectory(_DownloadFolder);
 
-                    _DownloadFile = Path.Combine(_DownloadFolder, string.Format("Release.upd"));
+                    _DownloadFile = Path.Combine(_DownloadFolder, "Release.upd");
 
                     _Client.DownloadFileAsync(new Uri(_PackageUrl), _DownloadFile);
 
@@ -933,8 +931,8 @@ namespace WinUI
 
         private void aboutToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            frmAbout _A = new frmAbout(_Serial, lblConfiguration.Text, lblSerialNumber.Text);
-            _A.ShowDialog();
+            frmAbout _About = new frmAbout(_Serial, lblConfiguration.Text, lblSerialNumber.Text);
+            _About.ShowDialog();
         }
 
 
@@ -967,11 +965,11 @@ namespace WinUI
                         _Speeds.Add(new frmChoices.Options.Items() { Description = ((int)_B).ToString(), Value = _B, Selected = _B == _DownloadBaudRate });
                     }
 
-                    List<object> _Resut = frmChoices.ShowForm(new frmChoices.Options() { Title = "Upload Speed", Header = "Select the baud rate for the firmware update.", Multiple = false, ChoiceItems = _Speeds, DropDown = true }, true, 248);
+                    List<object> _Result = frmChoices.ShowForm(new frmChoices.Options() { Title = "Upload Speed", Header = "Select the baud rate for the firmware update.", Multiple = false, ChoiceItems = _Speeds, DropDown = true }, true, 248);
 
-                     if (_Resut != null)
+                     if (_Result != null)
                     {
-                        SerialCommunication.BaudRates _DownLoadspeed = (SerialCommunication.BaudRates)_Resut[0];
+                        SerialCommunication.BaudRates _DownloadSpeed = (SerialCommunication.BaudRates)_Result[0];
 
                         _FrmAsync = new frmAsync("Firmware update", string.Empty, false);
 
@@ -979,7 +977,7 @@ namespace WinUI
                         {
                             _DeviceHelper.CancelEvent();
                         });
-                        bgwUpdate.RunWorkerAsync(new object[] { _Password, ofdUpdate.FileName, _DownLoadspeed });
+                        bgwUpdate.RunWorkerAsync(new object[] { _Password, ofdUpdate.FileName, _DownloadSpeed });
                         _FrmAsync.ShowDialog();
                     }
 
@@ -1241,9 +1239,9 @@ namespace WinUI
 
             if (_Data)
             {
-                DeviceHelper.DataTransferEventArgs _E = (DeviceHelper.DataTransferEventArgs)((object[])e.UserState)[1];
-                _FrmAsync.Description = string.Format("{0} of {1}. [{2:0}%]", _E.TransferedBytesString, _E.TotalBytesString, _E.PercentComplete);
-                _FrmAsync.Progress = Convert.ToInt32(Math.Floor(_E.PercentComplete));
+                DeviceHelper.DataTransferEventArgs _Args = (DeviceHelper.DataTransferEventArgs)((object[])e.UserState)[1];
+                _FrmAsync.Description = string.Format("{0} of {1}. [{2:0}%]", _Args.TransferedBytesString, _Args.TotalBytesString, _Args.PercentComplete);
+                _FrmAsync.Progress = Convert.ToInt32(Math.Floor(_Args.PercentComplete));
             }
             else
             {
@@ -1300,7 +1298,7 @@ namespace WinUI
             }
             else if (_NeedExit)
             {
-                string _Message = string.Format("{0}", "Unable to start update.\nPlease check the administrator password.");
+                string _Message = "Unable to start update.\nPlease check the administrator password.";
                 MessageBox.Show(this, _Message, "Update incomplete", MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
 
@@ -1412,8 +1410,8 @@ namespace WinUI
         private void TxtTerminal_CaptureError(object sender, Logic.TerminalControl.CaptureErrorEventArgs e)
         {
             lblCaptureStatus.ToolTipText = string.Format("{0}", e.RestoredPath);
-            string _M = string.Format("The path to capture file: \"{0}\" is unavailable. A new capture file was automatically created with the entire session content and saved to: \"{1}\"", e.OriginalPath, e.RestoredPath);
-            MessageBox.Show(this, _M, "Capture File Error", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            string _Message = string.Format("The path to capture file: \"{0}\" is unavailable. A new capture file was automatically created with the entire session content and saved to: \"{1}\"", e.OriginalPath, e.RestoredPath);
+            MessageBox.Show(this, _Message, "Capture File Error", MessageBoxButtons.OK, MessageBoxIcon.Warning);
         }
 
         #endregion
@@ -1481,8 +1479,8 @@ namespace WinUI
 
             if (_Data)
             {
-                DeviceHelper.DataTransferEventArgs _E = (DeviceHelper.DataTransferEventArgs)((object[])e.UserState)[1];
-                _FrmAsync.Description = string.Format("Received: {0}", _E.TransferedBytesString);
+                DeviceHelper.DataTransferEventArgs _Args = (DeviceHelper.DataTransferEventArgs)((object[])e.UserState)[1];
+                _FrmAsync.Description = string.Format("Received: {0}", _Args.TransferedBytesString);
             }
             else
             {
@@ -1579,17 +1577,17 @@ namespace WinUI
 
             if (_Data)
             {
-                DeviceHelper.DataTransferEventArgs _E = (DeviceHelper.DataTransferEventArgs)((object[])e.UserState)[1];
+                DeviceHelper.DataTransferEventArgs _Args = (DeviceHelper.DataTransferEventArgs)((object[])e.UserState)[1];
 
-                if (_E.PercentComplete >= 100)
+                if (_Args.PercentComplete >= 100)
                 {
                     _FrmAsync.Description = "Finalizing...";
                     _FrmAsync.AutoProgress = true;
                 }
                 else
                 {
-                    _FrmAsync.Description = string.Format("{0} of {1}. [{2:0.0}%]", _E.TransferedBytesString, _E.TotalBytesString, _E.PercentComplete);
-                    _FrmAsync.Progress = Convert.ToInt32(Math.Floor(_E.PercentComplete));
+                    _FrmAsync.Description = string.Format("{0} of {1}. [{2:0.0}%]", _Args.TransferedBytesString, _Args.TotalBytesString, _Args.PercentComplete);
+                    _FrmAsync.Progress = Convert.ToInt32(Math.Floor(_Args.PercentComplete));
                 }
             }
             else
@@ -1715,7 +1713,7 @@ namespace WinUI
                 else if (e.Message == RemoteHandler.StatusEventArgs.Messages.ClientConnected)
                 {
                     _RemoteClientCount += 1;
-                    btnRemote.Text = string.Format("Host. {0} Client{1}.", _RemoteClientCount, (_RemoteClientCount == 1 ? string.Empty : "s")); ;
+                    btnRemote.Text = string.Format("Host. {0} Client{1}.", _RemoteClientCount, (_RemoteClientCount == 1 ? string.Empty : "s"));
                 }
                 else if (e.Message == RemoteHandler.StatusEventArgs.Messages.HostDisconnected)
                 {
@@ -1725,7 +1723,7 @@ namespace WinUI
                 else if (e.Message == RemoteHandler.StatusEventArgs.Messages.ClientDisconnected)
                 {
                     _RemoteClientCount -= 1;
-                    btnRemote.Text = string.Format("Host. {0} Client{1}.", _RemoteClientCount == 0 ? "No" : _RemoteClientCount.ToString(), _RemoteClientCount > 1 ? "s" : string.Empty); ;
+                    btnRemote.Text = string.Format("Host. {0} Client{1}.", _RemoteClientCount == 0 ? "No" : _RemoteClientCount.ToString(), _RemoteClientCount > 1 ? "s" : string.Empty);
                 }
                 else if (e.Message == RemoteHandler.StatusEventArgs.Messages.CloseHost)
                 {

@@ -34,7 +34,7 @@ namespace WinUI
         /// </summary>
         private void ParseScript(string ScriptPath)
         {
-            Exception _Exceptionn = null;
+            Exception _Exception = null;
 
             try{
                 if (File.Exists(ScriptPath)){
@@ -64,7 +64,7 @@ namespace WinUI
                                     // leaves the outer do loop, and the stored exception is thrown
                                     // below.
                                     if ((_Temp.Length <= 1) || (!int.TryParse(_Temp[1], out _WaitTime))){
-                                        _Exceptionn = new Exception(string.Format("Unable to parse wait time for:\n{0}", _Line));
+                                        _Exception = new Exception(string.Format("Unable to parse wait time for:\n{0}", _Line));
                                         break;
                                     }
                                     else{
@@ -101,12 +101,12 @@ namespace WinUI
                                                 _Instruction.Send = _Temp[3];
                                                 if (!File.Exists(_Instruction.Send))
                                                 {
-                                                    _Exceptionn = new Exception(string.Format("Unable to find file in:\n{0}", _Line));
+                                                    _Exception = new Exception(string.Format("Unable to find file in:\n{0}", _Line));
                                                     break;
                                                 }
                                             }
                                             else{
-                                                _Exceptionn = new Exception(string.Format("Unable to parse file name for:\n{0}", _Line));
+                                                _Exception = new Exception(string.Format("Unable to parse file name for:\n{0}", _Line));
                                                 break;
                                             }
                                         }
@@ -154,13 +154,13 @@ namespace WinUI
                 }
             }
             catch (Exception ex){
-                _Exceptionn = ex;
+                _Exception = ex;
             }
 
             // Rethrown here rather than inside the try, so parse errors and IO errors reach
             // LoadScript through one path.
-            if (_Exceptionn != null){
-                throw _Exceptionn;
+            if (_Exception != null){
+                throw _Exception;
             }
         }
 
@@ -204,7 +204,7 @@ namespace WinUI
 
                         _ExpectedItem.BackColor = Color.White;
 
-                        _ExpectedItem.SubItems.Add(((TextLine)Comparison.Source.GetByIndex(S.SourceIndex + r)).Line);
+                        _ExpectedItem.SubItems.Add(Comparison.Source.GetByIndex(S.SourceIndex + r).Line);
 
                         ltvExpected.Items.Add(_ExpectedItem);
 
@@ -222,7 +222,7 @@ namespace WinUI
                                 _ReceivedItem = new ListViewItem(x.ToString("000"));
 
                                 _ExpectedItem.BackColor = Color.LightCoral;
-                                _ExpectedItem.SubItems.Add(((TextLine)Comparison.Source.GetByIndex(S.SourceIndex + r)).Line);
+                                _ExpectedItem.SubItems.Add(Comparison.Source.GetByIndex(S.SourceIndex + r).Line);
 
                                 _ReceivedItem.BackColor = Color.LightGray;
                                 _ReceivedItem.SubItems.Add(string.Empty);
@@ -240,10 +240,10 @@ namespace WinUI
                                 _ReceivedItem = new ListViewItem(x.ToString("000"));
 
                                 _ExpectedItem.BackColor = Color.LightGreen;
-                                _ExpectedItem.SubItems.Add(((TextLine)Comparison.Source.GetByIndex(S.SourceIndex + r)).Line);
+                                _ExpectedItem.SubItems.Add(Comparison.Source.GetByIndex(S.SourceIndex + r).Line);
 
                                 _ReceivedItem.BackColor = Color.LightGreen;
-                                _ReceivedItem.SubItems.Add(((TextLine)Comparison.Destination.GetByIndex(S.DestIndex + r)).Line);
+                                _ReceivedItem.SubItems.Add(Comparison.Destination.GetByIndex(S.DestIndex + r).Line);
 
                                 ltvExpected.Items.Add(_ExpectedItem);
                                 ltvReceived.Items.Add(_ReceivedItem);
@@ -261,7 +261,7 @@ namespace WinUI
                                 _ExpectedItem.SubItems.Add(string.Empty);
 
                                 _ReceivedItem.BackColor = Color.LightYellow;
-                                _ReceivedItem.SubItems.Add(((TextLine)Comparison.Destination.GetByIndex(S.DestIndex + r)).Line);
+                                _ReceivedItem.SubItems.Add(Comparison.Destination.GetByIndex(S.DestIndex + r).Line);
 
                                 ltvExpected.Items.Add(_ExpectedItem);
                                 ltvReceived.Items.Add(_ReceivedItem);
@@ -276,10 +276,10 @@ namespace WinUI
                                 _ReceivedItem = new ListViewItem(x.ToString("000"));
 
                                 _ExpectedItem.BackColor = Color.LightCoral;
-                                _ExpectedItem.SubItems.Add(((TextLine)Comparison.Source.GetByIndex(S.SourceIndex + r)).Line);
+                                _ExpectedItem.SubItems.Add(Comparison.Source.GetByIndex(S.SourceIndex + r).Line);
 
                                 _ReceivedItem.BackColor = Color.LightCoral;
-                                _ReceivedItem.SubItems.Add(((TextLine)Comparison.Destination.GetByIndex(S.DestIndex + r)).Line);
+                                _ReceivedItem.SubItems.Add(Comparison.Destination.GetByIndex(S.DestIndex + r).Line);
 
                                 ltvExpected.Items.Add(_ExpectedItem);
                                 ltvReceived.Items.Add(_ReceivedItem);
@@ -524,7 +524,7 @@ namespace WinUI
                 var _UploadProgress = (DeviceHelper.DataTransferEventArgs)((object[])e.UserState)[2];
 
                 lblFilePercent.Text = string.Format("File - {0:0}%", _UploadProgress.PercentComplete);
-                pgbScript.Value = Convert.ToInt32(Math.Floor(_UploadProgress.PercentComplete)); ;
+                pgbScript.Value = Convert.ToInt32(Math.Floor(_UploadProgress.PercentComplete));
             }
             else if (string.Compare(_Action, "EndUpload") == 0){
                 // Value is zeroed before Maximum is restored, so it is never above the maximum
@@ -637,18 +637,18 @@ namespace WinUI
 
                             // These rows come from the diff view of the selected step, so they
                             // keep its line numbers.
-                            foreach (ListViewItem On in ltvExpected.Items){
-                                _Output.AppendFormat("{0}\t", On.Text);
-                                _Output.AppendLine(On.SubItems[1].Text);
+                            foreach (ListViewItem _Item in ltvExpected.Items){
+                                _Output.AppendFormat("{0}\t", _Item.Text);
+                                _Output.AppendLine(_Item.SubItems[1].Text);
                             }
                             
 
                             if (_Instruction.Status != Instructions.InstructionStatus.Initial){
                                 _Output.AppendLine("->Response received:");
 
-                                foreach (ListViewItem On in ltvReceived.Items){
-                                    _Output.AppendFormat("{0}\t", On.Text);
-                                    _Output.AppendLine(On.SubItems[1].Text);
+                                foreach (ListViewItem _Item in ltvReceived.Items){
+                                    _Output.AppendFormat("{0}\t", _Item.Text);
+                                    _Output.AppendLine(_Item.SubItems[1].Text);
                                 }                                
                             }
                         }
@@ -679,9 +679,9 @@ namespace WinUI
         {
             StringBuilder _Builder = new StringBuilder();
 
-            foreach (ListViewItem On in ltv.Items){
-                _Builder.AppendFormat("{0}\t", On.Text);
-                _Builder.AppendLine(On.SubItems[1].Text);
+            foreach (ListViewItem _Item in ltv.Items){
+                _Builder.AppendFormat("{0}\t", _Item.Text);
+                _Builder.AppendLine(_Item.SubItems[1].Text);
             }
 
             ControlHelper.SendToClipboard(_Builder.ToString());
