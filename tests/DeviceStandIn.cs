@@ -18,18 +18,25 @@ public sealed class DeviceStandIn : IDisposable
     }
 
     /// <summary>
-    /// Writes a PicoDOS program (not an app) to prog.run in the folder: a 28-byte big-endian header,
+    /// Writes a PicoDOS program to prog.run in the folder: a 28-byte big-endian header,
     /// <paramref name="TextBytes"/> text and 100 data bytes. Gives its path; <paramref name="Code"/> is
-    /// what the instrument should load.
+    /// what the file holds after its header. An <paramref name="App"/> goes to prog.app, with type
+    /// code 0x601B, textAddr 0xE40000 and 8 more header bytes.
     /// </summary>
-    public string WriteProgram(int TextBytes, out byte[] Code)
+    public string WriteProgram(int TextBytes, out byte[] Code, bool App = false)
     {
         Code = Enumerable.Range(0, TextBytes + 100).Select(_I => (byte)(_I * 7)).ToArray();
-        byte[] _Header = new byte[28];
+        byte[] _Header = new byte[App ? 36 : 28];
         _Header[1] = 0x07;
         _Header[4] = (byte)(TextBytes >> 8); _Header[5] = (byte)TextBytes;
         _Header[9] = 0x64;
-        string _Path = Path.Combine(Folder, "prog.run");
+        if (App)
+        {
+            _Header[0] = 0x60; _Header[1] = 0x1B; _Header[23] = 0xE4;
+            for (int i = 28; i < 36; i++)
+                _Header[i] = 0xA5;
+        }
+        string _Path = Path.Combine(Folder, App ? "prog.app" : "prog.run");
         File.WriteAllBytes(_Path, _Header.Concat(Code).ToArray());
         return _Path;
     }

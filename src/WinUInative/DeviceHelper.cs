@@ -86,7 +86,7 @@ namespace WinUInative
             public int textAddr;
             public short relFlag;
 
-            internal bool IsApp => typeCode == 0x609B;
+            internal bool IsApp => typeCode == 0x601B;
 
             internal int TotalBytes => textBytes + dataBytes;
 

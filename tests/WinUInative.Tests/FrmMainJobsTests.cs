@@ -320,13 +320,15 @@ namespace WinUInative.Tests
             _Eto.Run(() => _Help.Close());
         }
 
-        [Fact]
-        public void FirmwareUpdate_WithPasswordAndThePreselectedSpeed_LoadsTheProgram()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)] // an app: loaded at its textAddr and padded to 64 KiB
+        public void FirmwareUpdate_WithPasswordAndThePreselectedSpeed_LoadsTheProgram(bool _App)
         {
             frmMain _Form = StartWithDevice("--config", "CTD7", "--password", "secret");
             // 940 text bytes: a last block of 16 bytes, shorter than the header.
             byte[] _Code;
-            string _Program = _Device.WriteProgram(940, out _Code);
+            string _Program = _Device.WriteProgram(940, out _Code, _App);
 
             Eto.Mac.Platform.Answers.Enqueue(_Program);
             Execute(_Form, "cmdFirmwareUpdate", true);
@@ -348,9 +350,10 @@ namespace WinUInative.Tests
             _Eto.Run(() => { _Speeds.SelectedKey = "n115200"; Field<Button>(_Speed, "btnOK").PerformClick(); });
 
             List<string> _Shown = new List<string>();
-            _Eto.WaitFor(() => { _Shown.AddRange(_Eto.TakeShown()); return _Shown; }, _S => _S.Contains("Firmware Update: Update complete."), TimeSpan.FromSeconds(60));
-            Assert.Equal(_Code, File.ReadAllBytes(Path.Combine(_Device.Folder, "load.bin")));
-            Assert.Contains("LOAD at 115200 baud", File.ReadAllText(Path.Combine(_Device.Folder, "device.log")));
+            _Eto.WaitFor(() => { _Shown.AddRange(_Eto.TakeShown()); return _Shown; }, _S => _S.Contains(_App ? "Firmware Update: Update complete. The system will now restart." : "Firmware Update: Update complete."), TimeSpan.FromSeconds(60));
+            byte[] _Loaded = File.ReadAllBytes(Path.Combine(_Device.Folder, "load.bin"));
+            Assert.Equal(_Code, _App ? _Loaded.Take(_Code.Length) : _Loaded);
+            Assert.Contains(_App ? "LOAD at 115200 baud to 0x00E40000, 65536 bytes" : "LOAD at 115200 baud to 0x00010000", File.ReadAllText(Path.Combine(_Device.Folder, "device.log")));
         }
 
         [Fact]
